@@ -10,6 +10,7 @@
  */
 using System;
 using UnityEngine;
+using Assets.src.g;
 
 public sealed class AnimeCostumeAttackVisuals
 {

@@ -8,6 +8,7 @@
 using System.Collections.Generic;
 using OPS.Obfuscator.Attribute;
 using UnityEngine;
+using Assets.src.g;
 
 [NotObfuscatedCause("Namespace: Because of some type skipping settings.")]
 [NotObfuscatedCause("Class: Because of some type skipping settings.")]

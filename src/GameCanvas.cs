@@ -13,6 +13,7 @@ using System.Runtime.CompilerServices;
 using UnityEngine;
 using UnityEngine.Video;
 using System.Collections;
+using Assets.src.g;
 
 /// <summary>
 /// Fixed lookup from Unity KeyCode to the game's integer key codes, filled once by the static
@@ -377,5 +378,155 @@ public static class NativeLoginDiagnostics
 		// failure, no detail is added.
 		string detail = failure != null && failure.Contains("/cmd") ? " " + failure.Substring(failure.IndexOf("/cmd") + 1) : "";
 		GameCanvas.startOKDlg("Chưa hoàn tất đăng nhập. Mã " + code + detail + " (iOS 1206.1.0). Vui lòng thử lại và gửi mã này cho quản trị viên nếu vẫn bị.");
+	}
+}
+
+/// <summary>
+/// The client's canvas: screen size, the current screen and its dialog, the shared panels, the
+/// account typed at login, and the per-frame update and paint that Main runs.
+/// </summary>
+public class GameCanvas
+{
+	public static GameCanvas instance;
+
+	public static int w;
+
+	public static int h;
+
+	public static int gameTick;
+
+	public static string acc;
+
+	public static string pass;
+
+	public static mScreen currentScreen;
+
+	public static LoginScr loginScr;
+
+	public static ServerListScreen serverScreen;
+
+	public static Panel panel;
+
+	public static Panel panel2;
+
+	public static Menu menu = new Menu();
+
+	public static bool isLoading;
+
+	public static bool lowGraphic;
+
+	public static bool isTouch = Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.IPhonePlayer;
+
+	public static string dialogText;
+
+	public static bool[] keyPressed = new bool[30];
+
+	public static bool[] keyHold = new bool[30];
+
+	public GameCanvas()
+	{
+		instance = this;
+		w = Screen.width;
+		h = Screen.height;
+		loginScr = new LoginScr();
+		serverScreen = new ServerListScreen();
+		panel = new Panel();
+	}
+
+	public static Image loadImage(string path)
+	{
+		return Image.createImage(cutPng(Main.res + "/x" + mGraphics.zoomLevel + path));
+	}
+
+	public static string cutPng(string path)
+	{
+		return path.EndsWith(".png") ? path.Substring(0, path.Length - 4) : path;
+	}
+
+	public static void connect()
+	{
+		Rms.DataSlot = Rms.SlotForCurrentServer();
+		Session_ME.gI().connect(GameMidlet.IP, GameMidlet.PORT);
+	}
+
+	public static bool isWaiting()
+	{
+		return LoginScr.timeLogin > 0;
+	}
+
+	public static void startOKDlg(string text)
+	{
+		dialogText = text;
+		Res.outz("[DIALOG] " + text);
+	}
+
+	public static void endDlg()
+	{
+		dialogText = null;
+	}
+
+	public static void clearKeyPressed()
+	{
+		Array.Clear(keyPressed, 0, keyPressed.Length);
+	}
+
+	public static void clearKeyHold()
+	{
+		Array.Clear(keyHold, 0, keyHold.Length);
+	}
+
+	public static void resetTrans(mGraphics g)
+	{
+		g.translateX = g.translateY = 0;
+	}
+
+	public void doResetToLoginScr(mScreen screen)
+	{
+		Session_ME.gI().close();
+		isLoading = false;
+		Char.isLoadingMap = false;
+		screen.switchToMe();
+	}
+
+	public void paintChangeMap(mGraphics g)
+	{
+		GameBranding.PaintBackground(g);
+	}
+
+	public void update()
+	{
+		gameTick++;
+		if (Controller.isConnectionFail || Controller.isDisconnected)
+		{
+			string reason = Controller.isConnectionFail ? "connect-fail" : "disconnected";
+			Controller.isConnectionFail = Controller.isDisconnected = false;
+			Controller.gI().onConnectionLost(reason);
+		}
+		if (ServerListScreen.waitToLogin && Controller.isConnectOK && mSystem.currentTimeMillis() >= ServerListScreen.tWaitToLogin)
+		{
+			ServerListScreen.waitToLogin = false;
+			loginScr.doLogin();
+		}
+		if (currentScreen != null)
+		{
+			currentScreen.update();
+		}
+	}
+
+	public void paint(mGraphics g)
+	{
+		resetTrans(g);
+		if (currentScreen != null)
+		{
+			currentScreen.paint(g);
+		}
+		NewBagUI.GI().Paint(g);
+		AdminPopup.gI().paint(g);
+		if (dialogText != null)
+		{
+			PopUp.paintPopUp(g, w / 2 - 120, h / 2 - 30, 240, 60, 0xFFFFFF, false);
+			mFont.tahoma_7b_blue.drawString(g, dialogText, w / 2, h / 2 - 6, mFont.CENTER);
+		}
+		ServerPortal.paint(g);
 	}
 }

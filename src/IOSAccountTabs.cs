@@ -12,6 +12,7 @@ using System;
 using System.Threading;
 using System.IO;
 using UnityEngine;
+using Assets.src.g;
 
 /// <summary>
 /// The high execution order makes this component's callbacks run after default-order scripts each

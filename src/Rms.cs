@@ -11,6 +11,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using UnityEngine;
+using Assets.src.g;
 
 [NotObfuscatedCauseAttribute("Because of some type skipping settings.")]
 public class Rms {

@@ -60,6 +60,9 @@ public static class AndroidAccountTabs
 
 	private static void CallActivity(string method, params object[] args)
 	{
+		using (AndroidJavaClass player = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
+		using (AndroidJavaObject activity = player.GetStatic<AndroidJavaObject>("currentActivity"))
+			activity.Call(method, args);
 	}
 
 	public static void Initialize()

@@ -1,0 +1,7 @@
+/*
+ * The map's background effects.
+ */
+public class BackgroudEffect
+{
+	public static MyVector vBgEffect = new MyVector();
+}

@@ -1,0 +1,7 @@
+/*
+ * The clan's messages.
+ */
+public class ClanMessage
+{
+	public static MyVector vMessage = new MyVector();
+}

@@ -1,0 +1,7 @@
+/*
+ * The tutorial hint.
+ */
+public class Hint
+{
+	public static bool isShow;
+}

@@ -1,0 +1,37 @@
+/*
+ * A drawable texture with its pixel size. Images made from a texture at run time are handed to
+ * RuntimeTextureTracker, which frees the texture once no image holds it.
+ */
+using UnityEngine;
+
+public class Image
+{
+	public Texture2D texture;
+
+	public int w;
+
+	public int h;
+
+	public static Image FromResource(Texture2D texture)
+	{
+		Image image = new Image { texture = texture, w = texture.width, h = texture.height };
+		RuntimeTextureTracker.Track(image, texture);
+		return image;
+	}
+
+	public static Image createImage(string path)
+	{
+		Texture2D texture = Resources.Load<Texture2D>(path);
+		return texture == null ? null : FromResource(texture);
+	}
+
+	public int getWidth()
+	{
+		return w;
+	}
+
+	public int getHeight()
+	{
+		return h;
+	}
+}

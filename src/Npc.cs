@@ -1,0 +1,6 @@
+/*
+ * A non-player character.
+ */
+public class Npc : Char
+{
+}

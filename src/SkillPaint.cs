@@ -1,0 +1,9 @@
+/*
+ * The animation of a skill: its id and its frames.
+ */
+public class SkillPaint
+{
+	public int id;
+
+	public SkillInfoPaint[] skillStand;
+}

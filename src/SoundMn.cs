@@ -1,0 +1,22 @@
+/*
+ * The client's sound: stopAll silences every audio source playing.
+ */
+using UnityEngine;
+
+public class SoundMn
+{
+	private static SoundMn instance;
+
+	public static SoundMn gI()
+	{
+		return instance ?? (instance = new SoundMn());
+	}
+
+	public void stopAll()
+	{
+		foreach (AudioSource source in Object.FindObjectsByType<AudioSource>(FindObjectsSortMode.None))
+		{
+			source.mute = true;
+		}
+	}
+}

@@ -1,0 +1,6 @@
+/*
+ * A text input field of a screen.
+ */
+public class TField
+{
+}
