@@ -1,6 +1,7 @@
 /*
  * A drawable texture with its pixel size. Images made from a texture at run time are handed to
- * RuntimeTextureTracker, which frees the texture once no image holds it.
+ * RuntimeTextureTracker, which frees the texture once no image holds it; images loaded by path
+ * share the Resources copy of their texture, so they are left to Resources.
  */
 using UnityEngine;
 
@@ -22,7 +23,7 @@ public class Image
 	public static Image createImage(string path)
 	{
 		Texture2D texture = Resources.Load<Texture2D>(path);
-		return texture == null ? null : FromResource(texture);
+		return texture == null ? null : new Image { texture = texture, w = texture.width, h = texture.height };
 	}
 
 	public int getWidth()

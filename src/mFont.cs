@@ -65,7 +65,7 @@ public class mFont
 	{
 		int w = getWidth(text);
 		if (align == RIGHT) x -= w; else if (align == CENTER) x -= w / 2;
-		style.normal.textColor = Color.Lerp(color1, color2, 0.5f);
+		style.normal.textColor = color1;
 		g.drawTextBox(text, new Rect(x, y, w, getHeight()), style);
 	}
 }
