@@ -44,7 +44,9 @@ public class Session_ME
 		close();
 		TcpClient socket = new TcpClient();
 		client = socket;
-		AccountWorkerContext.Create(() => run(socket, host, port)).Start();
+		Thread reader = AccountWorkerContext.Create(() => run(socket, host, port));
+		reader.IsBackground = true;
+		reader.Start();
 	}
 
 	private void run(TcpClient socket, string host, int port)
@@ -58,7 +60,9 @@ public class Session_ME
 			Stream stream = socket.GetStream();
 			connected = true;
 			KeyReady = true;
-			AccountWorkerContext.Create(() => send(socket, stream)).Start();
+			Thread sender = AccountWorkerContext.Create(() => send(socket, stream));
+			sender.IsBackground = true;
+			sender.Start();
 			Controller.isConnectOK = true;
 			ServerListScreen.testConnect = 2;
 			BinaryReader reader = new BinaryReader(stream);
@@ -70,7 +74,12 @@ public class Session_ME
 				{
 					throw new EndOfStreamException();
 				}
-				byte[] payload = reader.ReadBytes((length[0] << 24) | (length[1] << 16) | (length[2] << 8) | length[3]);
+				int size = (length[0] << 24) | (length[1] << 16) | (length[2] << 8) | length[3];
+				byte[] payload = reader.ReadBytes(size);
+				if (payload.Length < size)
+				{
+					throw new EndOfStreamException();
+				}
 				Interlocked.Add(ref recvByteCount, 5 + payload.Length);
 				NetworkMessagePump.Enqueue(recieveMsg, new Message(command, ArrayCast.cast(payload)));
 			}
