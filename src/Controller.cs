@@ -69,6 +69,7 @@ public class Controller
 			LoginScr.timeLogin = 0;
 			GameScr.loadCamera(true, -1, -1);
 			GameScr.gI().switchToMe();
+			Res.outz("[GAME] " + Char.myCharz().cName + " is on map " + TileMap.mapID + " of " + GameMidlet.IP + ":" + GameMidlet.PORT);
 			ServerPortal.onGameScrReady();
 			break;
 		case WAIT_LOGIN:
