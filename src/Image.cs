@@ -13,9 +13,16 @@ public class Image
 
 	public int h;
 
+	private Image(Texture2D texture)
+	{
+		this.texture = texture;
+		w = texture.width;
+		h = texture.height;
+	}
+
 	public static Image FromResource(Texture2D texture)
 	{
-		Image image = new Image { texture = texture, w = texture.width, h = texture.height };
+		Image image = new Image(texture);
 		RuntimeTextureTracker.Track(image, texture);
 		return image;
 	}
@@ -23,7 +30,7 @@ public class Image
 	public static Image createImage(string path)
 	{
 		Texture2D texture = Resources.Load<Texture2D>(path);
-		return texture == null ? null : new Image { texture = texture, w = texture.width, h = texture.height };
+		return texture == null ? null : new Image(texture);
 	}
 
 	public int getWidth()

@@ -44,9 +44,14 @@ public class Session_ME
 		close();
 		TcpClient socket = new TcpClient();
 		client = socket;
-		Thread reader = AccountWorkerContext.Create(() => run(socket, host, port));
-		reader.IsBackground = true;
-		reader.Start();
+		startWorker(() => run(socket, host, port));
+	}
+
+	private static void startWorker(ThreadStart work)
+	{
+		Thread worker = AccountWorkerContext.Create(work);
+		worker.IsBackground = true;
+		worker.Start();
 	}
 
 	private void run(TcpClient socket, string host, int port)
@@ -60,9 +65,7 @@ public class Session_ME
 			Stream stream = socket.GetStream();
 			connected = true;
 			KeyReady = true;
-			Thread sender = AccountWorkerContext.Create(() => send(socket, stream));
-			sender.IsBackground = true;
-			sender.Start();
+			startWorker(() => send(socket, stream));
 			Controller.isConnectOK = true;
 			ServerListScreen.testConnect = 2;
 			BinaryReader reader = new BinaryReader(stream);
