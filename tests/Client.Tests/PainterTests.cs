@@ -297,6 +297,13 @@ public class PainterTests
 		// The 48 px icon of head 2053 is scaled down to 24 px, and the scale is restored after.
 		Near(new Rect(10, 20, 24, 24), Assert.Single(Textures(Small + "22021")).Dest);
 		Assert.Equal(1f, mGraphics.drawScale);
+		// Every built-in costume head and the Lôi Long pet's head draw their portrait icon.
+		foreach (int head in new[] { 2020, 2029, 2023, 2032, 2026, 2035, 2038, 2044, 2041, 2047, 2050 })
+		{
+			DrawLog.Clear();
+			Assert.True(AvatarPortrait.TryPaintHeadId(g, head, 10, 20, 0, 0));
+			Near(new Rect(10, 20, 24, 24), Assert.Single(Textures(Small + AvatarPortrait.KnownIcon(head))).Dest);
+		}
 		// Once drawn (a frame later) the icon is kept per server and handed back after the table is cleared.
 		AvatarPortrait.TryPaintHeadId(g, 2053, 10, 20, 0, 0);
 		Image kept = SmallImage.imgNew[22021].img;
