@@ -54,18 +54,24 @@ public class mFont
 
 	public void drawStringBorder(mGraphics g, string text, int x, int y, int align, mFont border)
 	{
-		border._drawString(g, text, x - 1, y, align);
-		border._drawString(g, text, x + 1, y, align);
-		border._drawString(g, text, x, y - 1, align);
-		border._drawString(g, text, x, y + 1, align);
+		// The outline is this text moved one pixel each way; the border font gives only its colour.
+		_drawString(g, text, x - 1, y, align, border.color1);
+		_drawString(g, text, x + 1, y, align, border.color1);
+		_drawString(g, text, x, y - 1, align, border.color1);
+		_drawString(g, text, x, y + 1, align, border.color1);
 		_drawString(g, text, x, y, align);
 	}
 
 	public void _drawString(mGraphics g, string text, int x, int y, int align)
 	{
+		_drawString(g, text, x, y, align, color1);
+	}
+
+	private void _drawString(mGraphics g, string text, int x, int y, int align, Color color)
+	{
 		int w = getWidth(text);
 		if (align == RIGHT) x -= w; else if (align == CENTER) x -= w / 2;
-		style.normal.textColor = color1;
+		style.normal.textColor = color;
 		g.drawTextBox(text, new Rect(x, y, w, getHeight()), style);
 	}
 }

@@ -416,6 +416,15 @@ public class PainterTests
 			Assert.Equal(5, DrawLog.Draws.Count(d => d.Kind == "label" && d.What == "Viêm Trụ"));
 			Near(200f, DrawLog.Draws[4].Dest.center.x, 1f);
 			Near(0.9f, DrawLog.Draws[4].Color.g);
+			// The four grey copies are the title's own box moved one pixel left, right, up and down.
+			Rect text = DrawLog.Draws[4].Dest;
+			Rect[] outline = { new Rect(text.x - 1, text.y, text.width, text.height), new Rect(text.x + 1, text.y, text.width, text.height),
+				new Rect(text.x, text.y - 1, text.width, text.height), new Rect(text.x, text.y + 1, text.width, text.height) };
+			for (int i = 0; i < 4; i++)
+			{
+				Near(outline[i], DrawLog.Draws[i].Dest);
+				Near(0.6f, DrawLog.Draws[i].Color.g);
+			}
 			mGraphics.zoomLevel = 2;
 			GameCanvas.gameTick = 0;
 			DrawLog.Clear();
