@@ -1,5 +1,5 @@
 /*
- * The client's sound: stopAll silences every audio source playing.
+ * The client's sound: stopAll stops every audio source that is playing.
  */
 using UnityEngine;
 
@@ -16,7 +16,7 @@ public class SoundMn
 	{
 		foreach (AudioSource source in Object.FindObjectsByType<AudioSource>(FindObjectsSortMode.None))
 		{
-			source.mute = true;
+			source.Stop();
 		}
 	}
 }

@@ -133,6 +133,8 @@ namespace UnityEngine
 	public sealed class AudioSource : Behaviour
 	{
 		public bool mute { get; set; }
+		public bool isPlaying { get; set; }
+		public void Stop() { isPlaying = false; }
 	}
 
 	public class Transform : Component

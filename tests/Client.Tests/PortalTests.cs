@@ -104,6 +104,9 @@ public sealed class PortalTests : IDisposable
 	{
 		StandIn a = Server(), b = Server();
 		StartOn(a);
+		GameObject music = new GameObject("music");
+		AudioSource playing = music.AddComponent<AudioSource>();
+		playing.isPlaying = true;
 		a.Broadcast(Portal("Realm-B", b.Port, a, "TK-42"));
 		Assert.True(TestKit.RunUntil(main, () => ServerPortal.phase == 5));
 		bool faded = false;
@@ -124,6 +127,10 @@ public sealed class PortalTests : IDisposable
 		Assert.True(faded);
 		Assert.DoesNotContain(DrawLog.Draws, d => d.What == "THĂNG THIÊN" || d.Color.a < 1f);
 		Assert.Contains(DrawLog.Draws, d => d.What == "Đã thăng thiên đến Realm-B.");
+		// The transfer stopped the sound that was playing and left the source unmuted.
+		Assert.False(playing.isPlaying);
+		Assert.False(playing.mute);
+		UnityEngine.Object.Destroy(music);
 	}
 
 	[Fact]
