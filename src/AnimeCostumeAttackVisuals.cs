@@ -26,10 +26,11 @@ public sealed class AnimeCostumeAttackVisuals
 		{
 			return;
 		}
-		// A cached texture makes this method a cheap no-op, which matters because CanReplaceNative
-		// calls it on every paint until the atlas is ready.
+		// A cached texture leaves only the alternate atlas's cheap retry, which matters because
+		// CanReplaceNative calls it on every paint until the atlas is ready.
 		if (AnimeCostumeAttackVisuals.atlases[index] != null && AnimeCostumeAttackVisuals.atlases[index].texture != null)
 		{
+			AnimeCostumeAttackVisuals.PrepareAlt(index, AnimeCostumeCatalog.Get(index));
 			return;
 		}
 		AnimeCostumeCatalog.Entry entry = AnimeCostumeCatalog.Get(index);

@@ -30,6 +30,12 @@ public class Rms {
 	public static string filename;
 
 	/// <summary>
+	/// Held by a worker's request from its idle check until its result is read, so requests of
+	/// several workers run one after another instead of overwriting the shared fields.
+	/// </summary>
+	private static readonly object requestLock = new object();
+
+	/// <summary>
 	/// Suffix added to slotted names. While it is empty, every name is used unchanged.
 	/// </summary>
 	[NotObfuscatedCauseAttribute("Because of some type skipping settings.")]
@@ -118,56 +124,60 @@ public class Rms {
 	
 	[NotObfuscatedCauseAttribute("Because of some type skipping settings.")]
 	private static void _saveRMS(string filename, sbyte[] data) {
-		if (Rms.status != 0) {
-			return;
-		}
-		Rms.filename = filename;
-		Rms.data = data;
-		Rms.status = 2;
-		int num = 0;
-		// Polls every 5 ms for at most 500 tries, about 2.5 seconds. On timeout it only logs and
-		// returns.
-		while (num < 500) {
-			Thread.Sleep(5);
-			if (Rms.status == 0) {
-				break;
+		lock (Rms.requestLock) {
+			if (Rms.status != 0) {
+				return;
 			}
-			num++;
-		}
-		if (num == 500) {
-			Debug.LogError((object)("TOO LONG TO SAVE RMS " + filename));
+			Rms.filename = filename;
+			Rms.data = data;
+			Rms.status = 2;
+			int num = 0;
+			// Polls every 5 ms for at most 500 tries, about 2.5 seconds. On timeout it only logs and
+			// returns.
+			while (num < 500) {
+				Thread.Sleep(5);
+				if (Rms.status == 0) {
+					break;
+				}
+				num++;
+			}
+			if (num == 500) {
+				Debug.LogError((object)("TOO LONG TO SAVE RMS " + filename));
+			}
 		}
 	}
 	
 	[NotObfuscatedCauseAttribute("Because of some type skipping settings.")]
 	private static sbyte[] _loadRMS(string filename) {
-		if (Rms.status != 0) {
-			Debug.LogError((object)string.Concat(new object[]
-			{
-				"Cannot load RMS ",
-				filename,
-				" because current is loading ",
-				Rms.filename
-			}));
-			return null;
-		}
-		Rms.filename = filename;
-		// Clearing data first means a load that times out returns null rather than the bytes of a
-		// previous request.
-		Rms.data = null;
-		Rms.status = 3;
-		int num = 0;
-		while (num < 500) {
-			Thread.Sleep(5);
-			if (Rms.status == 0) {
-				break;
+		lock (Rms.requestLock) {
+			if (Rms.status != 0) {
+				Debug.LogError((object)string.Concat(new object[]
+				{
+					"Cannot load RMS ",
+					filename,
+					" because current is loading ",
+					Rms.filename
+				}));
+				return null;
 			}
-			num++;
+			Rms.filename = filename;
+			// Clearing data first means a load that times out returns null rather than the bytes of a
+			// previous request.
+			Rms.data = null;
+			Rms.status = 3;
+			int num = 0;
+			while (num < 500) {
+				Thread.Sleep(5);
+				if (Rms.status == 0) {
+					break;
+				}
+				num++;
+			}
+			if (num == 500) {
+				Debug.LogError((object)("TOO LONG TO LOAD RMS " + filename));
+			}
+			return Rms.data;
 		}
-		if (num == 500) {
-			Debug.LogError((object)("TOO LONG TO LOAD RMS " + filename));
-		}
-		return Rms.data;
 	}
 	
 	[NotObfuscatedCauseAttribute("Because of some type skipping settings.")]
@@ -176,8 +186,12 @@ public class Rms {
 			// Status 1 marks work in progress, so a worker that calls meanwhile sees a non-zero
 			// status and backs off.
 			status = 1;
-			__saveRMS(filename, data);
-			status = 0;
+			try {
+				__saveRMS(filename, data);
+			} finally {
+				// A save that throws still frees the request, so later requests are served.
+				status = 0;
+			}
 		} else if (status == 3) {
 			status = 1;
 			data = __loadRMS(filename);
@@ -216,7 +230,8 @@ public class Rms {
 	private static void __saveRMS(string filename, sbyte[] data) {
 		string text = Rms.GetiPhoneDocumentsPath() + "/" + filename;
 		// FileMode.Create truncates any existing file, so the new bytes replace it entirely.
-		FileStream fileStream = new FileStream(text, FileMode.Create);
+		// The using declaration closes the file also when the write throws, as on a full disk.
+		using FileStream fileStream = new FileStream(text, FileMode.Create);
 		fileStream.Write(ArrayCast.cast(data), 0, data.Length);
 		fileStream.Flush();
 		fileStream.Close();

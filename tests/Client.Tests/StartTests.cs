@@ -90,6 +90,58 @@ public class StartTests
 		Assert.False(File.Exists(Stored("NRmap")));
 	}
 
+	/// <summary>Plays the engine's main thread for the workers: Rms.update each millisecond until they end; the number of updates that threw.</summary>
+	static int PumpStorage(params Thread[] workers)
+	{
+		int failures = 0;
+		foreach (Thread worker in workers)
+			worker.Start();
+		while (Array.Exists(workers, worker => worker.IsAlive))
+		{
+			try { Rms.update(); }
+			catch (Exception) { failures++; }
+			Thread.Sleep(1);
+		}
+		return failures;
+	}
+
+	[Fact]
+	public void Rms_AWorkerSaveThatFailsStillLetsTheNextRequestThrough()
+	{
+		// A folder where the file should be makes the save throw, as a locked file or a full disk does.
+		Directory.CreateDirectory(Stored("locked"));
+		File.WriteAllBytes(Stored("kept"), [7]);
+		sbyte[] loaded = null;
+		Assert.Equal(1, PumpStorage(AccountWorkerContext.Create(() =>
+		{
+			Rms.saveRMS("locked", [1]);
+			loaded = Rms.loadRMS("kept");
+		})));
+		Assert.Equal(new sbyte[] { 7 }, loaded);
+	}
+
+	[Fact]
+	public void Rms_RequestsOfTwoWorkersAtOnceAreEachServed()
+	{
+		string[] loaded = { "", "" };
+		Thread[] workers = new Thread[2];
+		for (int w = 0; w < 2; w++)
+		{
+			int i = w;
+			workers[i] = AccountWorkerContext.Create(() =>
+			{
+				for (int n = 0; n < 5; n++)
+				{
+					Rms.saveRMSString("worker" + i, i + ":" + n);
+					loaded[i] += Rms.loadRMSString("worker" + i) + ";";
+				}
+			});
+		}
+		Assert.Equal(0, PumpStorage(workers));
+		Assert.Equal("0:0;0:1;0:2;0:3;0:4;", loaded[0]);
+		Assert.Equal("1:0;1:1;1:2;1:3;1:4;", loaded[1]);
+	}
+
 	[Theory]
 	[InlineData("", "NRmap", "NRmap")]
 	[InlineData("_s0000abcd", "NRmap", "NRmap_s0000abcd")]
