@@ -1,5 +1,5 @@
-// Tests of the jobs that need only the build (issue 2 item 7: GAPS §6 jobs 4, 16-21), run through the
-// first commit's code as the program joins it, then the rules and error paths those jobs rest on.
+// Tests of the jobs that need only the build, run through the client's own code as the program
+// joins it, then the rules and error paths those jobs rest on.
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -184,7 +184,7 @@ public class PainterTests
 		Assert.Equal("Chưa mở · Cần 150 triệu SM", LoiLongSkills.Summary(pet, 1, "x"));
 		Assert.Equal("x", LoiLongSkills.Summary(new Char { head = 1 }, 0, "x"));
 
-		// Through SmallImage (join 7): a boxed placeholder until the sheet's load finishes.
+		// Through SmallImage: a boxed placeholder until the sheet's load finishes.
 		SmallImage.drawSmallImage(g, 40000, 50, 60, 0, 0);
 		Assert.Equal(new[] { "white", "LT" }, DrawLog.Draws.Select(d => d.What));
 		Near(new Rect(50, 60, 24, 24), DrawLog.Draws[0].Dest);

@@ -1,4 +1,4 @@
-// Tests of the start (issue 3 item 6): Main run frame by frame as the engine would, local storage (Rms),
+// Tests of the start: Main run frame by frame as the engine would, local storage (Rms),
 // the Android account tabs' data path and activity calls, and the session's worker threads while the tabs are off.
 using System;
 using System.IO;
