@@ -145,55 +145,55 @@ public static class AnimeCostumeCatalog
 	{
 		try
 		{
-			myReader myReader = msg.reader();
-			if (myReader.available() < 3)
+			myReader reader = msg.reader();
+			if (reader.available() < 3)
 			{
 				return false;
 			}
-			if (myReader.readUnsignedByte() != 167 || myReader.readUnsignedByte() != 1)
+			if (reader.readUnsignedByte() != 167 || reader.readUnsignedByte() != 1)
 			{
 				return false;
 			}
 			// A count byte, so at most 255 entries per message.
-			int num = myReader.readUnsignedByte();
-			for (int i = 0; i < num; i++)
+			int count = reader.readUnsignedByte();
+			for (int i = 0; i < count; i++)
 			{
 				Entry entry = new Entry();
-				entry.head = myReader.readShort();
-				entry.transformed = myReader.readShort();
-				entry.icon = myReader.readShort();
-				entry.transformIcon = myReader.readShort();
-				entry.small = myReader.readShort();
-				entry.medium = myReader.readShort();
-				entry.maximum = myReader.readShort();
-				entry.attack = myReader.readUTF();
+				entry.head = reader.readShort();
+				entry.transformed = reader.readShort();
+				entry.icon = reader.readShort();
+				entry.transformIcon = reader.readShort();
+				entry.small = reader.readShort();
+				entry.medium = reader.readShort();
+				entry.maximum = reader.readShort();
+				entry.attack = reader.readUTF();
 				// Bit 0 sets ground and bit 1 sets combatPose; other bits are ignored.
-				int num2 = myReader.readUnsignedByte();
-				entry.ground = (num2 & 1) != 0;
-				entry.combatPose = (num2 & 2) != 0;
-				entry.footOffset = myReader.readByte();
-				entry.auraSuffix = myReader.readUTF();
-				entry.projectileMs = myReader.readShort();
-				entry.projectileSize = myReader.readShort();
-				entry.meleeSize = myReader.readShort();
-				entry.contactSize = myReader.readShort();
-				entry.muzzleSize = myReader.readShort();
-				entry.reach = myReader.readShort();
-				entry.height = myReader.readShort();
+				int flags = reader.readUnsignedByte();
+				entry.ground = (flags & 1) != 0;
+				entry.combatPose = (flags & 2) != 0;
+				entry.footOffset = reader.readByte();
+				entry.auraSuffix = reader.readUTF();
+				entry.projectileMs = reader.readShort();
+				entry.projectileSize = reader.readShort();
+				entry.meleeSize = reader.readShort();
+				entry.contactSize = reader.readShort();
+				entry.muzzleSize = reader.readShort();
+				entry.reach = reader.readShort();
+				entry.height = reader.readShort();
 				// An entry with an existing head replaces that slot, which keeps its model index;
 				// one with a new head is appended, or dropped silently once 64 entries exist.
-				int num3 = -1;
+				int index = -1;
 				for (int j = 0; j < entries.Count; j++)
 				{
 					if (entries[j].head == entry.head)
 					{
-						num3 = j;
+						index = j;
 						break;
 					}
 				}
-				if (num3 >= 0)
+				if (index >= 0)
 				{
-					entries[num3] = entry;
+					entries[index] = entry;
 				}
 				else if (entries.Count < 64)
 				{
@@ -202,48 +202,48 @@ public static class AnimeCostumeCatalog
 			}
 			// Each trailing section is optional and guarded by the remaining byte count; an absent
 			// section leaves earlier values in place.
-			if (myReader.available() >= 1)
+			if (reader.available() >= 1)
 			{
-				int num4 = myReader.readUnsignedByte();
+				int rangeCount = reader.readUnsignedByte();
 				List<int> list = new List<int>();
-				for (int k = 0; k < num4 && myReader.available() >= 4; k++)
+				for (int k = 0; k < rangeCount && reader.available() >= 4; k++)
 				{
-					list.Add(myReader.readShort());
-					list.Add(myReader.readShort());
+					list.Add(reader.readShort());
+					list.Add(reader.readShort());
 				}
 				extraOffensive = list.ToArray();
 			}
 			// Applies to every entry with the given head; a head with no entry is read and
 			// skipped.
-			if (myReader.available() >= 1)
+			if (reader.available() >= 1)
 			{
-				int num5 = myReader.readUnsignedByte();
-				for (int l = 0; l < num5 && myReader.available() >= 4; l++)
+				int attackCount = reader.readUnsignedByte();
+				for (int l = 0; l < attackCount && reader.available() >= 4; l++)
 				{
-					short num6 = myReader.readShort();
-					string text = myReader.readUTF();
+					short head = reader.readShort();
+					string attack2 = reader.readUTF();
 					for (int m = 0; m < entries.Count; m++)
 					{
-						if (entries[m].head == num6)
+						if (entries[m].head == head)
 						{
-							entries[m].attack2 = text;
+							entries[m].attack2 = attack2;
 						}
 					}
 				}
 			}
-			if (myReader.available() >= 1)
+			if (reader.available() >= 1)
 			{
-				int num7 = myReader.readUnsignedByte();
-				for (int n = 0; n < num7 && myReader.available() >= 3; n++)
+				int tickCount = reader.readUnsignedByte();
+				for (int n = 0; n < tickCount && reader.available() >= 3; n++)
 				{
-					short num8 = myReader.readShort();
-					int num9 = myReader.readUnsignedByte();
-					for (int num10 = 0; num10 < entries.Count; num10++)
+					short head = reader.readShort();
+					int ticks = reader.readUnsignedByte();
+					for (int j = 0; j < entries.Count; j++)
 					{
-						if (entries[num10].head == num8)
+						if (entries[j].head == head)
 						{
 							// A sent value of 0 becomes 1.
-							entries[num10].auraTicks = Math.Max(1, num9);
+							entries[j].auraTicks = Math.Max(1, ticks);
 						}
 					}
 				}
@@ -263,10 +263,10 @@ public static class AnimeCostumeCatalog
 	/// </summary>
 	public static bool IsExtraOffensive(int id)
 	{
-		int[] array = extraOffensive;
-		for (int i = 0; i + 1 < array.Length; i += 2)
+		int[] ranges = extraOffensive;
+		for (int i = 0; i + 1 < ranges.Length; i += 2)
 		{
-			if (id >= array[i] && id <= array[i + 1])
+			if (id >= ranges[i] && id <= ranges[i + 1])
 			{
 				return true;
 			}
@@ -481,8 +481,8 @@ public static class AnimeCostumeCatalog
 		{
 			return;
 		}
-		int num = AnimeCostumeAttackVisuals.CostumeModel(c);
-		Entry entry = Get(num);
+		int model = AnimeCostumeAttackVisuals.CostumeModel(c);
+		Entry entry = Get(model);
 		if (entry == null || !entry.HasTransform)
 		{
 			c.animeMorphHead = -1;
@@ -491,7 +491,7 @@ public static class AnimeCostumeCatalog
 		if (c.animeMorphHead != -1 && c.animeMorphHead != c.head && (c.head == entry.head || c.head == entry.transformed) && (c.animeMorphHead == entry.head || c.animeMorphHead == entry.transformed))
 		{
 			c.animeMorphAt = mSystem.currentTimeMillis();
-			c.animeMorphModel = num;
+			c.animeMorphModel = model;
 		}
 		c.animeMorphHead = c.head;
 	}
@@ -504,10 +504,10 @@ public static class AnimeCostumeCatalog
 		{
 			return;
 		}
-		long num = mSystem.currentTimeMillis() - c.animeMorphAt;
+		long elapsed = mSystem.currentTimeMillis() - c.animeMorphAt;
 		// The flash lasts 450 ms; once it has passed, or the clock has gone backwards, the
 		// timestamp is cleared and nothing more is drawn.
-		if (num < 0 || num >= 450)
+		if (elapsed < 0 || elapsed >= 450)
 		{
 			c.animeMorphAt = 0L;
 			return;
@@ -530,18 +530,18 @@ public static class AnimeCostumeCatalog
 		}
 		// At 225 ms progress is 0.5, scale is 1.1 and alpha is about 0.74 times 0.9; alpha rises
 		// linearly over the first quarter, then eases out.
-		float num2 = (float)num / 450f;
-		float num3 = Mathf.Lerp(0.6f, 1.6f, Mathf.SmoothStep(0f, 1f, num2));
-		float num4 = ((!(num2 < 0.25f)) ? (1f - Mathf.SmoothStep(0f, 1f, (num2 - 0.25f) / 0.75f)) : (num2 / 0.25f));
-		int num5 = (int)(num2 * (float)fraImage.nFrame) % fraImage.nFrame;
-		float num6 = (float)fraImage.frameWidth * num3;
-		float num7 = (float)fraImage.frameHeight * num3;
-		// Picks frame num5 from a vertical strip, counting down from the highest y, so frame 0 is
+		float progress = elapsed / 450f;
+		float scale = Mathf.Lerp(0.6f, 1.6f, Mathf.SmoothStep(0f, 1f, progress));
+		float alpha = ((!(progress < 0.25f)) ? (1f - Mathf.SmoothStep(0f, 1f, (progress - 0.25f) / 0.75f)) : (progress / 0.25f));
+		int frame = (int)(progress * fraImage.nFrame) % fraImage.nFrame;
+		float width = fraImage.frameWidth * scale;
+		float height = fraImage.frameHeight * scale;
+		// Picks that frame from a vertical strip, counting down from the highest y, so frame 0 is
 		// the top-y slice.
-		Rect sourceRect = new Rect(0f, 1f - (float)(num5 + 1) / (float)fraImage.nFrame, 1f, 1f / (float)fraImage.nFrame);
+		Rect sourceRect = new Rect(0f, 1f - (float)(frame + 1) / fraImage.nFrame, 1f, 1f / fraImage.nFrame);
 		// The flash's bottom edge sits at the character's cy plus 2 plus footOffset, centred on
 		// cx.
-		int num8 = c.cy + 2 + entry.footOffset;
-		g.drawImageAlpha(fraImage.imgFrame, new Rect((float)c.cx - num6 / 2f, num8 - num7, num6, num7), sourceRect, num4 * 0.9f);
+		int bottom = c.cy + 2 + entry.footOffset;
+		g.drawImageAlpha(fraImage.imgFrame, new Rect(c.cx - width / 2f, bottom - height, width, height), sourceRect, alpha * 0.9f);
 	}
 }

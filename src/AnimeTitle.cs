@@ -62,15 +62,15 @@ public static class AnimeTitle
 		{
 			return name;
 		}
-		int num = name.IndexOf("Danh Hiệu : ", StringComparison.Ordinal);
-		if (num < 0)
+		int start = name.IndexOf("Danh Hiệu : ", StringComparison.Ordinal);
+		if (start < 0)
 		{
 			return name;
 		}
-		int num2 = name.IndexOf('\n', num);
-		title = ((num2 < 0) ? name.Substring(num) : name.Substring(num, num2 - num)).Trim();
-		int num3 = ((num2 < 0) ? name.Length : (num2 + 1));
-		return name.Remove(num, num3 - num).TrimEnd('\n', '|');
+		int lineEnd = name.IndexOf('\n', start);
+		title = ((lineEnd < 0) ? name.Substring(start) : name.Substring(start, lineEnd - start)).Trim();
+		int cutEnd = ((lineEnd < 0) ? name.Length : (lineEnd + 1));
+		return name.Remove(start, cutEnd - start).TrimEnd('\n', '|');
 	}
 
 	private static Color32[] PaletteOf(string title)
@@ -98,7 +98,7 @@ public static class AnimeTitle
 		{
 			return;
 		}
-		Color32[] array = PaletteOf(title);
+		Color32[] palette = PaletteOf(title);
 		if (mGraphics.zoomLevel == 1)
 		{
 			mFont.tahoma_7b_yellow.drawStringBorder(g, title, cx, y, mFont.CENTER, mFont.tahoma_7_greySmall);
@@ -110,31 +110,31 @@ public static class AnimeTitle
 		}
 		// Letters are laid out left to right from a start that centres the whole title's width on
 		// cx.
-		int num = cx - mFont.tahoma_7b_white.getWidth(title) / 2;
-		float num2 = GameCanvas.gameTick * 0.08f;
+		int x = cx - mFont.tahoma_7b_white.getWidth(title) / 2;
+		float shift = GameCanvas.gameTick * 0.08f;
 		for (int i = 0; i < title.Length; i++)
 		{
-			string text = title[i].ToString();
-			int width = mFont.tahoma_7b_white.getWidth(text);
-			if (text != " ")
+			string letter = title[i].ToString();
+			int width = mFont.tahoma_7b_white.getWidth(letter);
+			if (letter != " ")
 			{
 				// Four one-pixel offset copies in the outline colour form a border before the
 				// coloured letter is drawn on top.
 				font.color1 = Outline;
-				font._drawString(g, text, num - 1, y, 0);
-				font._drawString(g, text, num + 1, y, 0);
-				font._drawString(g, text, num, y - 1, 0);
-				font._drawString(g, text, num, y + 1, 0);
+				font._drawString(g, letter, x - 1, y, mFont.LEFT);
+				font._drawString(g, letter, x + 1, y, mFont.LEFT);
+				font._drawString(g, letter, x, y - 1, mFont.LEFT);
+				font._drawString(g, letter, x, y + 1, mFont.LEFT);
 				// With three colours and tick 0, letter 2 gives 1.08, blending colour 1 into
 				// colour 2 by 0.08; rising ticks shift the pattern along the title.
-				float num3 = Mathf.Repeat((float)i * 0.18f - num2, 1f) * (float)array.Length;
-				int num4 = (int)num3 % array.Length;
-				int num5 = (num4 + 1) % array.Length;
-				font.color1 = Color32.Lerp(array[num4], array[num5], num3 - (float)(int)num3);
-				font._drawString(g, text, num, y, 0);
+				float position = Mathf.Repeat(i * 0.18f - shift, 1f) * palette.Length;
+				int from = (int)position % palette.Length;
+				int to = (from + 1) % palette.Length;
+				font.color1 = Color32.Lerp(palette[from], palette[to], position - (int)position);
+				font._drawString(g, letter, x, y, mFont.LEFT);
 			}
 			// Spaces are not drawn but still advance by their measured width.
-			num += width;
+			x += width;
 		}
 	}
 }

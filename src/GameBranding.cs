@@ -67,17 +67,17 @@ public static class GameBranding
 		{
 			return new Rect(0f, 0f, 1f, 1f);
 		}
-		float num = imageWidth / imageHeight;
-		float num2 = width / height;
-		// The wider dimension is cropped: a 2:1 image on a 4:3 screen gives num3 = 0.667, so U
-		// runs from 0.167 to 0.833.
-		if (num > num2)
+		float imageAspect = imageWidth / imageHeight;
+		float screenAspect = width / height;
+		// The wider dimension is cropped: a 2:1 image on a 4:3 screen shows 0.667 of the width,
+		// so U runs from 0.167 to 0.833.
+		if (imageAspect > screenAspect)
 		{
-			float num3 = num2 / num;
-			return new Rect((1f - num3) / 2f, 0f, num3, 1f);
+			float visibleWidth = screenAspect / imageAspect;
+			return new Rect((1f - visibleWidth) / 2f, 0f, visibleWidth, 1f);
 		}
-		float num4 = num / num2;
-		return new Rect(0f, (1f - num4) / 2f, 1f, num4);
+		float visibleHeight = imageAspect / screenAspect;
+		return new Rect(0f, (1f - visibleHeight) / 2f, 1f, visibleHeight);
 	}
 
 	[NotObfuscatedCause("Because of some type skipping settings.")]
@@ -99,10 +99,10 @@ public static class GameBranding
 	{
 		// Height comes from width and the aspect. RIGHT wins over HCENTER and BOTTOM over VCENTER;
 		// otherwise x and y are the left and top edges.
-		float num = width / aspect;
-		float x2 = ((anchor & mGraphics.RIGHT) != 0) ? ((float)x - width) : (((anchor & mGraphics.HCENTER) != 0) ? ((float)x - width / 2f) : ((float)x));
-		float y2 = ((anchor & mGraphics.BOTTOM) != 0) ? ((float)y - num) : (((anchor & mGraphics.VCENTER) != 0) ? ((float)y - num / 2f) : ((float)y));
-		return new Rect(x2, y2, width, num);
+		float height = width / aspect;
+		float left = ((anchor & mGraphics.RIGHT) != 0) ? (x - width) : (((anchor & mGraphics.HCENTER) != 0) ? (x - width / 2f) : (x));
+		float top = ((anchor & mGraphics.BOTTOM) != 0) ? (y - height) : (((anchor & mGraphics.VCENTER) != 0) ? (y - height / 2f) : (y));
+		return new Rect(left, top, width, height);
 	}
 
 	[NotObfuscatedCause("Because of some type skipping settings.")]
@@ -110,14 +110,14 @@ public static class GameBranding
 	{
 		Prepare();
 		// Example: a 320x240 canvas with the default gives min(190, 176, 204) = 176.
-		float width = Mathf.Min(maxWidth, (float)GameCanvas.w * 0.55f, (float)GameCanvas.h * 0.85f);
+		float width = Mathf.Min(maxWidth, GameCanvas.w * 0.55f, GameCanvas.h * 0.85f);
 		if (logo != null && logo.texture != null)
 		{
-			g.drawImageAlpha(logo, LogoRect(x, y, anchor, width, (float)logo.w / (float)logo.h), new Rect(0f, 0f, 1f, 1f), 1f);
+			g.drawImageAlpha(logo, LogoRect(x, y, anchor, width, (float)logo.w / logo.h), new Rect(0f, 0f, 1f, 1f), 1f);
 		}
 		else if (mFont.tahoma_7b_white != null)
 		{
-			mFont.tahoma_7b_white.drawString(g, "Saiyan Origin", x, y, 2);
+			mFont.tahoma_7b_white.drawString(g, "Saiyan Origin", x, y, mFont.CENTER);
 		}
 	}
 

@@ -151,18 +151,18 @@ public static class PanelSkin
 		{
 			// Tries the x4 resource copy first. A null result or any exception falls back to the
 			// plain path through Img.
-			Texture2D texture2D = Resources.Load<Texture2D>(GameCanvas.cutPng(Main.res + "/x4/mainImage/uiskin/hero_generic.png"));
-			if (texture2D == null)
+			Texture2D texture = Resources.Load<Texture2D>(GameCanvas.cutPng(Main.res + "/x4/mainImage/uiskin/hero_generic.png"));
+			if (texture == null)
 			{
 				return Img("hero_generic");
 			}
 			// Bilinear filtering and clamping keep a stretched backdrop smooth with no wrapped
 			// pixels at its borders, and the hide flag keeps Unity from unloading the texture as
 			// unused.
-			texture2D.filterMode = FilterMode.Bilinear;
-			texture2D.wrapMode = TextureWrapMode.Clamp;
-			texture2D.hideFlags |= HideFlags.DontUnloadUnusedAsset;
-			return Image.FromResource(texture2D);
+			texture.filterMode = FilterMode.Bilinear;
+			texture.wrapMode = TextureWrapMode.Clamp;
+			texture.hideFlags |= HideFlags.DontUnloadUnusedAsset;
+			return Image.FromResource(texture);
 		}
 		catch (Exception)
 		{
@@ -205,11 +205,11 @@ public static class PanelSkin
 		}
 		for (int i = 0; i < h; i += sh)
 		{
-			int num = Math.Min(sh, h - i);
+			int height = Math.Min(sh, h - i);
 			for (int j = 0; j < w; j += sw)
 			{
-				int num2 = Math.Min(sw, w - j);
-				g.drawRegion(img, sx, sy, num2, num, trans, x + j, y + i, 0);
+				int width = Math.Min(sw, w - j);
+				g.drawRegion(img, sx, sy, width, height, trans, x + j, y + i, 0);
 			}
 		}
 	}
@@ -225,32 +225,32 @@ public static class PanelSkin
 		{
 			return;
 		}
-		int num = W(img);
-		int num2 = H(img);
+		int imgW = W(img);
+		int imgH = H(img);
 		// Corner size is cap, limited to just under half the image and to half the target so
 		// opposite corners never overlap. Example: a 30x30 image with cap 10 into a 100x16 box
 		// gives corners 10 wide and 8 high.
-		int num3 = Math.Min(cap, Math.Min(num / 2 - 1, w / 2));
-		int num4 = Math.Min(cap, Math.Min(num2 / 2 - 1, h / 2));
+		int capW = Math.Min(cap, Math.Min(imgW / 2 - 1, w / 2));
+		int capH = Math.Min(cap, Math.Min(imgH / 2 - 1, h / 2));
 		// Images under 4 pixels on a side, or targets under 2, are simply tiled whole.
-		if (num3 < 1 || num4 < 1)
+		if (capW < 1 || capH < 1)
 		{
-			Tile(g, img, 0, 0, num, num2, x, y, w, h);
+			Tile(g, img, 0, 0, imgW, imgH, x, y, w, h);
 			return;
 		}
-		int num5 = num - num3 * 2;
-		int num6 = num2 - num4 * 2;
-		int num7 = w - num3 * 2;
-		int num8 = h - num4 * 2;
-		g.drawRegion(img, 0, 0, num3, num4, 0, x, y, 0);
-		g.drawRegion(img, num - num3, 0, num3, num4, 0, x + w - num3, y, 0);
-		g.drawRegion(img, 0, num2 - num4, num3, num4, 0, x, y + h - num4, 0);
-		g.drawRegion(img, num - num3, num2 - num4, num3, num4, 0, x + w - num3, y + h - num4, 0);
-		Tile(g, img, num3, 0, num5, num4, x + num3, y, num7, num4);
-		Tile(g, img, num3, num2 - num4, num5, num4, x + num3, y + h - num4, num7, num4);
-		Tile(g, img, 0, num4, num3, num6, x, y + num4, num3, num8);
-		Tile(g, img, num - num3, num4, num3, num6, x + w - num3, y + num4, num3, num8);
-		Tile(g, img, num3, num4, num5, num6, x + num3, y + num4, num7, num8);
+		int midW = imgW - capW * 2;
+		int midH = imgH - capH * 2;
+		int innerW = w - capW * 2;
+		int innerH = h - capH * 2;
+		g.drawRegion(img, 0, 0, capW, capH, 0, x, y, 0);
+		g.drawRegion(img, imgW - capW, 0, capW, capH, 0, x + w - capW, y, 0);
+		g.drawRegion(img, 0, imgH - capH, capW, capH, 0, x, y + h - capH, 0);
+		g.drawRegion(img, imgW - capW, imgH - capH, capW, capH, 0, x + w - capW, y + h - capH, 0);
+		Tile(g, img, capW, 0, midW, capH, x + capW, y, innerW, capH);
+		Tile(g, img, capW, imgH - capH, midW, capH, x + capW, y + h - capH, innerW, capH);
+		Tile(g, img, 0, capH, capW, midH, x, y + capH, capW, innerH);
+		Tile(g, img, imgW - capW, capH, capW, midH, x + w - capW, y + capH, capW, innerH);
+		Tile(g, img, capW, capH, midW, midH, x + capW, y + capH, innerW, innerH);
 	}
 
 	/// <summary>
@@ -265,29 +265,29 @@ public static class PanelSkin
 		}
 		// Corner size comes from the corner image's width, and the fill is inset by a third of it.
 		// Example: a 24-pixel corner gives an inset of 8.
-		int num = ((FrameCorner != null) ? W(FrameCorner) : 0);
-		int num2 = ((num > 0) ? (num / 3) : 0);
-		Tile(g, FrameFill, 0, 0, W(FrameFill), H(FrameFill), x + num2, y + num2, w - num2 * 2, h - num2 * 2);
+		int corner = ((FrameCorner != null) ? W(FrameCorner) : 0);
+		int inset = ((corner > 0) ? (corner / 3) : 0);
+		Tile(g, FrameFill, 0, 0, W(FrameFill), H(FrameFill), x + inset, y + inset, w - inset * 2, h - inset * 2);
 		if (FrameEdgeH != null)
 		{
-			int num3 = H(FrameEdgeH);
-			Tile(g, FrameEdgeH, 0, 0, W(FrameEdgeH), num3, x + num, y, w - num * 2, num3);
+			int edgeH = H(FrameEdgeH);
+			Tile(g, FrameEdgeH, 0, 0, W(FrameEdgeH), edgeH, x + corner, y, w - corner * 2, edgeH);
 			// The bottom edge reuses the top image with transform 1 and the right edge uses
 			// transform 2. The corners use transforms 0 to 3, so one corner image serves all four.
-			Tile(g, FrameEdgeH, 0, 0, W(FrameEdgeH), num3, x + num, y + h - num3, w - num * 2, num3, 1);
+			Tile(g, FrameEdgeH, 0, 0, W(FrameEdgeH), edgeH, x + corner, y + h - edgeH, w - corner * 2, edgeH, 1);
 		}
 		if (FrameEdgeV != null)
 		{
-			int num4 = W(FrameEdgeV);
-			Tile(g, FrameEdgeV, 0, 0, num4, H(FrameEdgeV), x, y + num, num4, h - num * 2);
-			Tile(g, FrameEdgeV, 0, 0, num4, H(FrameEdgeV), x + w - num4, y + num, num4, h - num * 2, 2);
+			int edgeW = W(FrameEdgeV);
+			Tile(g, FrameEdgeV, 0, 0, edgeW, H(FrameEdgeV), x, y + corner, edgeW, h - corner * 2);
+			Tile(g, FrameEdgeV, 0, 0, edgeW, H(FrameEdgeV), x + w - edgeW, y + corner, edgeW, h - corner * 2, 2);
 		}
 		if (FrameCorner != null)
 		{
-			g.drawRegion(FrameCorner, 0, 0, num, num, 0, x, y, 0);
-			g.drawRegion(FrameCorner, 0, 0, num, num, 2, x + w - num, y, 0);
-			g.drawRegion(FrameCorner, 0, 0, num, num, 1, x, y + h - num, 0);
-			g.drawRegion(FrameCorner, 0, 0, num, num, 3, x + w - num, y + h - num, 0);
+			g.drawRegion(FrameCorner, 0, 0, corner, corner, 0, x, y, 0);
+			g.drawRegion(FrameCorner, 0, 0, corner, corner, 2, x + w - corner, y, 0);
+			g.drawRegion(FrameCorner, 0, 0, corner, corner, 1, x, y + h - corner, 0);
+			g.drawRegion(FrameCorner, 0, 0, corner, corner, 3, x + w - corner, y + h - corner, 0);
 		}
 		return true;
 	}
@@ -363,20 +363,20 @@ public static class PanelSkin
 		}
 		// Boxes up to 44 pixels whose sides differ by at most 12 count as slots, and everything
 		// else as rows. Example: 40x30 is a slot, 60x30 a row.
-		bool flag = w <= 44 && h <= 44 && Math.Abs(w - h) <= 12;
+		bool slotSized = w <= 44 && h <= 44 && Math.Abs(w - h) <= 12;
 		switch (rgb)
 		{
 		case 15196114:
 		case 15723751:
 		case 16765060:
-			if (!flag)
+			if (!slotSized)
 			{
 				return Draw(g, Row, x, y, w, h, 10);
 			}
 			return Draw(g, Slot, x, y, w, h, 8);
 		case 16383818:
 		case 16776068:
-			if (!flag)
+			if (!slotSized)
 			{
 				return Draw(g, RowSel, x, y, w, h, 10);
 			}
@@ -433,34 +433,34 @@ public static class PanelSkin
 		{
 			return;
 		}
-		int num = 9 - t;
+		int remaining = 9 - t;
 		// Squared remaining time as a percentage of 81, so movement eases out: t 0 gives 100, t 6
 		// gives 11, t 8 gives 1.
-		int num2 = num * num * 100 / 81;
+		int ease = remaining * remaining * 100 / 81;
 		switch (kind)
 		{
 		case 0:
 		{
-			int num3 = -(ph / 2) * num2 / 100;
+			int drop = -(ph / 2) * ease / 100;
 			// Kind 0 drops in from half the height above, with 4 and 2 pixels added at frames 7
 			// and 8. Example: ph 200 gives dy 0 at t 7 and 1 at t 8.
-			dy = num3 + ((t != 7) ? ((t == 8) ? 2 : 0) : 4);
+			dy = drop + ((t != 7) ? ((t == 8) ? 2 : 0) : 4);
 			break;
 		}
 		case 1:
-			dx = pw / 2 * num2 / 100;
+			dx = pw / 2 * ease / 100;
 			break;
 		case 2:
-			dy = ph / 3 * num2 / 100;
+			dy = ph / 3 * ease / 100;
 			// Kind 2 rises from a third of the height below, with a veil fading from 200. Unknown
 			// kinds do not move and only fade a veil from 255.
-			veil = 200 * num / 9;
+			veil = 200 * remaining / 9;
 			break;
 		case 3:
-			dx = -(pw / 2) * num2 / 100;
+			dx = -(pw / 2) * ease / 100;
 			break;
 		default:
-			veil = 255 * num / 9;
+			veil = 255 * remaining / 9;
 			break;
 		}
 	}

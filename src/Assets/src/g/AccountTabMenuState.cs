@@ -31,10 +31,10 @@ public sealed class AccountTabMenuState
 
 	public float Progress(float now)
 	{
-		float num = Math.Clamp((now - changedAt) / AnimationSeconds, 0f, 1f);
+		float t = Math.Clamp((now - changedAt) / AnimationSeconds, 0f, 1f);
 		// Cubic ease-out: halfway through, 0.5 becomes 1 - 0.125 = 0.875.
-		num = 1f - (1f - num) * (1f - num) * (1f - num);
-		return from + ((Expanded ? 1 : 0) - from) * num;
+		t = 1f - (1f - t) * (1f - t) * (1f - t);
+		return from + ((Expanded ? 1 : 0) - from) * t;
 	}
 
 	private void Set(bool expanded, float now)
