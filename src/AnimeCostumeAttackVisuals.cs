@@ -108,7 +108,7 @@ public sealed class AnimeCostumeAttackVisuals
 	/// </summary>
 	public static float SmoothPhase(float current, float target, long elapsed)
 	{
-		float t = 1f - Mathf.Exp(-Mathf.Clamp((float)elapsed, 0f, 100f) / 12f);
+		float t = 1f - Mathf.Exp(-Mathf.Clamp(elapsed, 0f, 100f) / 12f);
 		return Mathf.Lerp(current, target, t);
 	}
 
@@ -120,7 +120,7 @@ public sealed class AnimeCostumeAttackVisuals
 	{
 		if (age >= 0L && age < 280L)
 		{
-			return 1f - Mathf.SmoothStep(0f, 1f, (float)age / 280f);
+			return 1f - Mathf.SmoothStep(0f, 1f, age / 280f);
 		}
 		return 0f;
 	}
@@ -149,7 +149,7 @@ public sealed class AnimeCostumeAttackVisuals
 			this.sampleY = (this.priorY = y);
 			this.sampleAt = (this.priorAt = now);
 			this.projectileSample = true;
-			return new Vector2((float)x, (float)y);
+			return new Vector2(x, y);
 		}
 		if (x != this.sampleX || y != this.sampleY)
 		{
@@ -170,11 +170,11 @@ public sealed class AnimeCostumeAttackVisuals
 		}
 		// The floor of 1 ms prevents a division by zero when two samples share the same
 		// millisecond.
-		float span = Mathf.Max(1f, (float)(this.sampleAt - this.priorAt));
-		float progress = Mathf.Clamp01((float)(now - this.sampleAt) / span);
-		Vector2 extrapolated = new Vector2((float)x + (float)(x - this.priorX) * progress, (float)y + (float)(y - this.priorY) * progress);
-		Vector2 target = new Vector2((float)tx, (float)ty);
-		Vector2 current = new Vector2((float)x, (float)y);
+		float span = Mathf.Max(1f, this.sampleAt - this.priorAt);
+		float progress = Mathf.Clamp01((now - this.sampleAt) / span);
+		Vector2 extrapolated = new Vector2(x + (x - this.priorX) * progress, y + (y - this.priorY) * progress);
+		Vector2 target = new Vector2(tx, ty);
+		Vector2 current = new Vector2(x, y);
 		// A negative dot product means the extrapolated point has passed the target, so the target
 		// itself is returned.
 		return (Vector2.Dot(target - current, target - extrapolated) < 0f) ? target : extrapolated;
@@ -352,7 +352,7 @@ public sealed class AnimeCostumeAttackVisuals
 	{
 		// Atan2 gives radians, and 57.29578 converts them to degrees. PaintProjectile converts
 		// back with 0.017453292 for its cos/sin offsets.
-		return Mathf.Atan2((float)dy, (float)dx) * 57.29578f;
+		return Mathf.Atan2(dy, dx) * 57.29578f;
 	}
 
 	/// <summary>
@@ -459,9 +459,9 @@ public sealed class AnimeCostumeAttackVisuals
 	{
 		if (dir != 1)
 		{
-			return new Rect(((float)frame + 1f) * 0.25f, (float)(3 - group) * 0.25f, -0.25f, 0.25f);
+			return new Rect((frame + 1f) * 0.25f, (3 - group) * 0.25f, -0.25f, 0.25f);
 		}
-		return new Rect((float)frame * 0.25f, (float)(3 - group) * 0.25f, 0.25f, 0.25f);
+		return new Rect(frame * 0.25f, (3 - group) * 0.25f, 0.25f, 0.25f);
 	}
 
 	/// <summary>
@@ -474,7 +474,7 @@ public sealed class AnimeCostumeAttackVisuals
 		phase = (loop ? Mathf.Repeat(phase, 4f) : Mathf.Clamp(phase, 0f, 3f));
 		int frame = (int)phase;
 		int nextFrame = loop ? ((frame + 1) % 4) : Mathf.Min(3, frame + 1);
-		g.drawImageBlendRotated(AnimeCostumeAttackVisuals.Atlas(model), new Rect(x - size / 2f, y - size / 2f, size, size), AnimeCostumeAttackVisuals.UV(group, frame, dir), AnimeCostumeAttackVisuals.UV(group, nextFrame, dir), (nextFrame == frame) ? 0f : (phase - (float)frame), alpha, angle);
+		g.drawImageBlendRotated(AnimeCostumeAttackVisuals.Atlas(model), new Rect(x - size / 2f, y - size / 2f, size, size), AnimeCostumeAttackVisuals.UV(group, frame, dir), AnimeCostumeAttackVisuals.UV(group, nextFrame, dir), (nextFrame == frame) ? 0f : (phase - frame), alpha, angle);
 	}
 
 	/// <summary>
@@ -482,7 +482,7 @@ public sealed class AnimeCostumeAttackVisuals
 	/// </summary>
 	private static void Draw(mGraphics g, int model, int group, int frame, float x, float y, float size, int dir, float alpha, float angle = 0f)
 	{
-		Rect uv = (dir == 1) ? new Rect((float)frame * 0.25f, (float)(3 - group) * 0.25f, 0.25f, 0.25f) : new Rect(((float)frame + 1f) * 0.25f, (float)(3 - group) * 0.25f, -0.25f, 0.25f);
+		Rect uv = (dir == 1) ? new Rect(frame * 0.25f, (3 - group) * 0.25f, 0.25f, 0.25f) : new Rect((frame + 1f) * 0.25f, (3 - group) * 0.25f, -0.25f, 0.25f);
 		g.drawImageAlphaRotated(AnimeCostumeAttackVisuals.Atlas(model), new Rect(x - size / 2f, y - size / 2f, size, size), uv, alpha, angle);
 	}
 
@@ -517,7 +517,7 @@ public sealed class AnimeCostumeAttackVisuals
 		int group = charging ? 3 : 0;
 		// Maps the step linearly onto phases 0..3. For example, count 7 and index 3 give 3·3/6 =
 		// 1.5, and count ≤ 1 gives 2.
-		float targetPhase = (float)((count <= 1) ? 2 : Mathf.Clamp((float)index * 3f / (float)Mathf.Max(1, count - 1), 0f, 3f));
+		float targetPhase = (count <= 1) ? 2 : Mathf.Clamp(index * 3f / Mathf.Max(1, count - 1), 0f, 3f);
 		// Changing group restarts the phase at 0. Staying in the same group eases the phase toward
 		// the target by the ms since the last paint.
 		this.strikePhase = ((this.strikeGroup != group) ? 0f : AnimeCostumeAttackVisuals.SmoothPhase(this.strikePhase, targetPhase, now - this.strikeAt));
@@ -527,9 +527,9 @@ public sealed class AnimeCostumeAttackVisuals
 		// same frame as the strike.
 		this.strikePaintFrame = Time.frameCount;
 		int facing = (c.cdir == 1) ? 1 : -1;
-		float size = (float)(charging ? 26 : (this.ranged ? AnimeCostumeAttackVisuals.MuzzleSize(this.model) : AnimeCostumeAttackVisuals.MeleeSize(this.model))) * this.scale;
-		float drawX = (float)c.cx + (float)facing * (float)(charging ? 15 : AnimeCostumeAttackVisuals.StrikeReach(this.model));
-		float drawY = (float)(c.cy - AnimeCostumeAttackVisuals.StrikeHeight(this.model));
+		float size = (charging ? 26 : (this.ranged ? AnimeCostumeAttackVisuals.MuzzleSize(this.model) : AnimeCostumeAttackVisuals.MeleeSize(this.model))) * this.scale;
+		float drawX = c.cx + facing * (charging ? 15 : AnimeCostumeAttackVisuals.StrikeReach(this.model));
+		float drawY = c.cy - AnimeCostumeAttackVisuals.StrikeHeight(this.model);
 		// Stored so PaintImpacts can fade the strike out where it was last drawn.
 		this.strikeX = drawX;
 		this.strikeY = drawY;
@@ -565,7 +565,7 @@ public sealed class AnimeCostumeAttackVisuals
 		float radians = angle * 0.017453292f;
 		// Advances one frame every ProjectileFrameMs since Begin, wrapped by the looping
 		// DrawSmooth.
-		float phase = (float)(now - this.began) / (float)AnimeCostumeAttackVisuals.ProjectileFrameMs(this.model);
+		float phase = (float)(now - this.began) / AnimeCostumeAttackVisuals.ProjectileFrameMs(this.model);
 		// Pulls the sprite back 10 scaled pixels along the direction of travel.
 		float drawX = position.x - Mathf.Cos(radians) * 10f * this.scale;
 		float drawY = position.y - Mathf.Sin(radians) * 10f * this.scale;
@@ -664,7 +664,7 @@ public sealed class AnimeCostumeAttackVisuals
 		// yet: the phase eases toward 3 and alpha smoothsteps to 0.
 		if (this.strikeGroup == 0 && this.strikePaintFrame != Time.frameCount && sinceStrike >= 0L && sinceStrike < 70L && this.contactSerial != this.serial && this.IsActiveFor(c, now))
 		{
-			AnimeCostumeAttackVisuals.DrawSmooth(g, this.model, 0, AnimeCostumeAttackVisuals.SmoothPhase(this.strikePhase, 3f, sinceStrike), this.strikeX, this.strikeY, this.strikeSize, this.strikeFacing, AnimeCostumeAttackVisuals.TierAlpha(this.tier) * (1f - Mathf.SmoothStep(0f, 1f, (float)sinceStrike / 70f)), false, 0f);
+			AnimeCostumeAttackVisuals.DrawSmooth(g, this.model, 0, AnimeCostumeAttackVisuals.SmoothPhase(this.strikePhase, 3f, sinceStrike), this.strikeX, this.strikeY, this.strikeSize, this.strikeFacing, AnimeCostumeAttackVisuals.TierAlpha(this.tier) * (1f - Mathf.SmoothStep(0f, 1f, sinceStrike / 70f)), false, 0f);
 		}
 		for (int i = 0; i < this.impacts.Length; i++)
 		{
@@ -684,7 +684,7 @@ public sealed class AnimeCostumeAttackVisuals
 					// attack.
 					AnimeCostumeAttackVisuals.drawVariant = impact.variant;
 					// Phase is age / 70, so 140 ms draws frame 2.
-					AnimeCostumeAttackVisuals.DrawSmooth(g, impact.model, 2, (float)(now - impact.at) / 70f, (float)impact.x, (float)impact.y, AnimeCostumeAttackVisuals.ContactSize(impact.model) * impact.scale, impact.dir, alpha, false, 0f);
+					AnimeCostumeAttackVisuals.DrawSmooth(g, impact.model, 2, (now - impact.at) / 70f, impact.x, impact.y, AnimeCostumeAttackVisuals.ContactSize(impact.model) * impact.scale, impact.dir, alpha, false, 0f);
 				}
 			}
 		}

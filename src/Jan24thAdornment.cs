@@ -72,7 +72,7 @@ public static class Jan24thAdornment
             if (titleZoom == 1) titleFont = mFont.tahoma_7b_blue;
             else
             {
-                titleFont = new mFont((sbyte)2);
+                titleFont = new mFont(2);
                 titleFont.color1 = new Color(0.24f, 0.79f, 1f, 1f);
                 titleFont.color2 = titleFont.color1;
             }

@@ -27,7 +27,7 @@ public class NewBagUI : IActionListener
 	public NewBagUI()
 	{
 		// The listener is this object and the action id is 0, which is the id perform checks.
-		this.cmdClose = new Command(string.Empty, (IActionListener)this, 0, null)
+		this.cmdClose = new Command(string.Empty, this, 0, null)
 		{
 			x = 40,
 			y = 40,

@@ -142,7 +142,7 @@ public class Rms {
 				num++;
 			}
 			if (num == 500) {
-				Debug.LogError((object)("TOO LONG TO SAVE RMS " + filename));
+				Debug.LogError("TOO LONG TO SAVE RMS " + filename);
 			}
 		}
 	}
@@ -151,13 +151,7 @@ public class Rms {
 	private static sbyte[] _loadRMS(string filename) {
 		lock (Rms.requestLock) {
 			if (Rms.status != 0) {
-				Debug.LogError((object)string.Concat(new object[]
-				{
-					"Cannot load RMS ",
-					filename,
-					" because current is loading ",
-					Rms.filename
-				}));
+				Debug.LogError("Cannot load RMS " + filename + " because current is loading " + Rms.filename);
 				return null;
 			}
 			Rms.filename = filename;
@@ -174,7 +168,7 @@ public class Rms {
 				num++;
 			}
 			if (num == 500) {
-				Debug.LogError((object)("TOO LONG TO LOAD RMS " + filename));
+				Debug.LogError("TOO LONG TO LOAD RMS " + filename);
 			}
 			return Rms.data;
 		}
@@ -208,7 +202,7 @@ public class Rms {
 		}
 		// Returns the stored byte sign-extended. Because saveRMSInt keeps only the low 8 bits, 200
 		// is saved as -56 and read back as -56.
-		return (int)array[0];
+		return array[0];
 	}
 	
 	[NotObfuscatedCauseAttribute("Because of some type skipping settings.")]
@@ -228,15 +222,15 @@ public class Rms {
 	
 	[NotObfuscatedCauseAttribute("Because of some type skipping settings.")]
 	private static void __saveRMS(string filename, sbyte[] data) {
-		string text = Rms.GetiPhoneDocumentsPath() + "/" + filename;
+		string path = Rms.GetiPhoneDocumentsPath() + "/" + filename;
 		// FileMode.Create truncates any existing file, so the new bytes replace it entirely.
 		// The using declaration closes the file also when the write throws, as on a full disk.
-		using FileStream fileStream = new FileStream(text, FileMode.Create);
+		using FileStream fileStream = new FileStream(path, FileMode.Create);
 		fileStream.Write(ArrayCast.cast(data), 0, data.Length);
 		fileStream.Flush();
 		fileStream.Close();
 		// Runs after Close, so the file is complete on disk when its path is passed on.
-		Main.setBackupIcloud(text);
+		Main.setBackupIcloud(path);
 		NroWebPlatform.SaveFiles();
 	}
 
@@ -252,7 +246,6 @@ public class Rms {
 			byte[] array = new byte[fs.Length];
 			fs.Read(array, 0, array.Length);
 			fs.Close();
-			ArrayCast.cast(array);
 			return ArrayCast.cast(array);
 		}
 		catch (Exception)
