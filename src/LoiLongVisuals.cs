@@ -9,34 +9,34 @@
  */
 using System;
 using UnityEngine;
-using OPSObfuscatorNotObfuscatedAttribute = global::OPS.Obfuscator.Attribute.NotObfuscatedCauseAttribute;
+using OPS.Obfuscator.Attribute;
 
-[OPSObfuscatorNotObfuscatedAttribute("Class: Because of some type skipping settings.")]
-[OPSObfuscatorNotObfuscatedAttribute("Namespace: Because of some type skipping settings.")]
-[OPSObfuscatorNotObfuscatedAttribute("Namespace: Obfuscator Free is used.")]
+[NotObfuscatedCause("Class: Because of some type skipping settings.")]
+[NotObfuscatedCause("Namespace: Because of some type skipping settings.")]
+[NotObfuscatedCause("Namespace: Obfuscator Free is used.")]
 public sealed class LoiLongVisuals {
-    [OPSObfuscatorNotObfuscatedAttribute("Because of some type skipping settings.")]
+    [NotObfuscatedCause("Because of some type skipping settings.")]
     public const int Head = 2050;
-    [OPSObfuscatorNotObfuscatedAttribute("Because of some type skipping settings.")]
+    [NotObfuscatedCause("Because of some type skipping settings.")]
     public const int DragonOn = 5;
-    [OPSObfuscatorNotObfuscatedAttribute("Because of some type skipping settings.")]
+    [NotObfuscatedCause("Because of some type skipping settings.")]
     public const int GiangThe = 6;
-    [OPSObfuscatorNotObfuscatedAttribute("Because of some type skipping settings.")]
+    [NotObfuscatedCause("Because of some type skipping settings.")]
     public const int DragonOff = 7;
     /// <summary>
     /// Hit timing for GiangThe: the first hit lands 250 ms after the start, and each later hit
     /// follows 220 ms after the one before, so the fifth and final hit lands at 250 + 220 * 4 =
     /// 1130 ms.
     /// </summary>
-    [OPSObfuscatorNotObfuscatedAttribute("Because of some type skipping settings.")]
+    [NotObfuscatedCause("Because of some type skipping settings.")]
     public const long GiangTheFirst = 250;
-    [OPSObfuscatorNotObfuscatedAttribute("Because of some type skipping settings.")]
+    [NotObfuscatedCause("Because of some type skipping settings.")]
     public const long GiangTheStep = 220;
-    [OPSObfuscatorNotObfuscatedAttribute("Because of some type skipping settings.")]
+    [NotObfuscatedCause("Because of some type skipping settings.")]
     public const int GiangTheHits = 5;
-    [OPSObfuscatorNotObfuscatedAttribute("Because of some type skipping settings.")]
+    [NotObfuscatedCause("Because of some type skipping settings.")]
     private static readonly int[] nativeBodyPose = BuildPoseLookup();
-    [OPSObfuscatorNotObfuscatedAttribute("Because of some type skipping settings.")]
+    [NotObfuscatedCause("Because of some type skipping settings.")]
     private static int[] BuildPoseLookup() {
         int[] poses = new int[17];
         for (int pose = 0; pose < poses.Length; pose++)
@@ -44,31 +44,31 @@ public sealed class LoiLongVisuals {
                 if (Char.CharInfo[avatar][2][0] == pose) { poses[pose] = avatar; break; }
         return poses;
     }
-    [OPSObfuscatorNotObfuscatedAttribute("Because of some type skipping settings.")]
+    [NotObfuscatedCause("Because of some type skipping settings.")]
     private static Image atlas;
-    [OPSObfuscatorNotObfuscatedAttribute("Because of some type skipping settings.")]
+    [NotObfuscatedCause("Because of some type skipping settings.")]
     private static ResourceRequest pending;
-    [OPSObfuscatorNotObfuscatedAttribute("Because of some type skipping settings.")]
+    [NotObfuscatedCause("Because of some type skipping settings.")]
     private static long retry;
-    [OPSObfuscatorNotObfuscatedAttribute("Because of some type skipping settings.")]
+    [NotObfuscatedCause("Because of some type skipping settings.")]
     public static bool IsOwner(Char c) {
         return c != null && c.head == Head && c.body == 2051 && c.leg == 2052;
     }
-    [OPSObfuscatorNotObfuscatedAttribute("Because of some type skipping settings.")]
+    [NotObfuscatedCause("Because of some type skipping settings.")]
     public static string SkillName(Char c, int slot, string fallback) {
         return LoiLongSkills.Name(c, slot, fallback);
     }
 
-    [OPSObfuscatorNotObfuscatedAttribute("Because of some type skipping settings.")]
+    [NotObfuscatedCause("Because of some type skipping settings.")]
     public static int SkillIcon(Char c, int slot, int fallback) {
         return LoiLongSkills.Icon(c, slot, fallback);
     }
 
-    [OPSObfuscatorNotObfuscatedAttribute("Because of some type skipping settings.")]
+    [NotObfuscatedCause("Because of some type skipping settings.")]
     public static string SkillSummary(Char c, int slot, string fallback) {
         return LoiLongSkills.Summary(c, slot, fallback);
     }
-    [OPSObfuscatorNotObfuscatedAttribute("Because of some type skipping settings.")]
+    [NotObfuscatedCause("Because of some type skipping settings.")]
     private static bool Ready() {
         if (mSystem.currentTimeMillis() < retry) return false;
         try {
@@ -80,11 +80,11 @@ public sealed class LoiLongVisuals {
         }
     }
 
-    [OPSObfuscatorNotObfuscatedAttribute("Because of some type skipping settings.")]
+    [NotObfuscatedCause("Because of some type skipping settings.")]
     public static void Prepare() {
         if (!GameCanvas.lowGraphic && !ModFunc.GiamDungLuong) Ready();
     }
-    [OPSObfuscatorNotObfuscatedAttribute("Because of some type skipping settings.")]
+    [NotObfuscatedCause("Because of some type skipping settings.")]
     private static bool LoadReady() {
         if (atlas != null && atlas.texture != null) return true;
         if (pending != null) {
@@ -106,13 +106,13 @@ public sealed class LoiLongVisuals {
         if (mSystem.currentTimeMillis() >= retry) pending = Resources.LoadAsync<Texture2D>("LoiLong/attacks");
         return false;
     }
-    [OPSObfuscatorNotObfuscatedAttribute("Because of some type skipping settings.")]
+    [NotObfuscatedCause("Because of some type skipping settings.")]
     private int kind = -1, bodyIcon = -1, previousBodyIcon = -1;
-    [OPSObfuscatorNotObfuscatedAttribute("Because of some type skipping settings.")]
+    [NotObfuscatedCause("Because of some type skipping settings.")]
     private long began, ends, awake, awakeBegan, bodyChanged, lastStrike;
-    [OPSObfuscatorNotObfuscatedAttribute("Because of some type skipping settings.")]
+    [NotObfuscatedCause("Because of some type skipping settings.")]
     private int map, zone, x, y, tx, ty, dir, strikeCount;
-    [OPSObfuscatorNotObfuscatedAttribute("Because of some type skipping settings.")]
+    [NotObfuscatedCause("Because of some type skipping settings.")]
     public static void Receive(Message msg) {
         if (msg.reader().available() != 16) return;
         byte lang = msg.reader().readUnsignedByte();
@@ -122,7 +122,7 @@ public sealed class LoiLongVisuals {
         int duration = msg.reader().readUnsignedShort();
         // The first byte must be 1 and kind must be 0..7. Kinds 4 and 7 need a duration of 0, kind
         // 5 needs at least 1, and every other kind needs 1..8000 ms.
-        if (lang != 1 || kind > 7 || ((kind == 4 || kind == 7) ? duration != 0 : kind == 5 ? duration < 1 : duration < 1 || duration > 8000))
+        if (lang != 1 || kind > 7 || ((kind == 4 || kind == DragonOff) ? duration != 0 : kind == DragonOn ? duration < 1 : duration < 1 || duration > 8000))
             return;
         Char owner = GameScr.findCharInMap(charId);
         if (!IsOwner(owner)) return;
@@ -134,11 +134,11 @@ public sealed class LoiLongVisuals {
             d.bodyIcon = d.previousBodyIcon = -1;
             return;
         }
-        if (kind == 7) { d.EndDragon(now); return; }
+        if (kind == DragonOff) { d.EndDragon(now); return; }
         // Duration counts in 100 ms units here, so 30 gives 3000 ms. A message that arrives while
         // the dragon is live on the same map and zone only extends it and does not replay the
         // roar.
-        if (kind == 5) {
+        if (kind == DragonOn) {
             bool new_roar = d.map != TileMap.mapID || d.zone != TileMap.zoneID || now >= d.dragonUntil;
             d.map = TileMap.mapID; d.zone = TileMap.zoneID;
             if (new_roar) {
@@ -162,16 +162,16 @@ public sealed class LoiLongVisuals {
         // lets PaintGiangThe shake the screen again for each hit.
         d.strikeCount = 0; d.lastStrike = 0; d.shakenHits = 0;
     }
-    [OPSObfuscatorNotObfuscatedAttribute("Because of some type skipping settings.")]
+    [NotObfuscatedCause("Because of some type skipping settings.")]
     public void NotifyNativeStrike(Char c, long now) {
         if (!IsOwner(c) || map != TileMap.mapID || zone != TileMap.zoneID || kind < 0 ||
             now < began || now - began > 1800 || (lastStrike > 0 && now - lastStrike < 100) ||
-            strikeCount >= (kind == 1 ? 1 : kind == GiangThe ? 5 : 3)) return;
+            strikeCount >= (kind == 1 ? 1 : kind == GiangThe ? GiangTheHits : 3)) return;
         lastStrike = now; strikeCount++;
         ends = Math.Max(ends, now + 350);
         if (IsDragonAt(now) && now - dragonAttackAt > 373) dragonAttackAt = now;
     }
-    [OPSObfuscatorNotObfuscatedAttribute("Because of some type skipping settings.")]
+    [NotObfuscatedCause("Because of some type skipping settings.")]
     private bool ActorVisible(Char c, bool allowMenu = false) {
         if (!IsOwner(c) || map != TileMap.mapID || zone != TileMap.zoneID) {
             kind = -1; awake = 0; bodyIcon = previousBodyIcon = -1;
@@ -181,11 +181,11 @@ public sealed class LoiLongVisuals {
         return !c.isDie && c.statusMe != 14 && (allowMenu || GameCanvas.panel == null || !GameCanvas.panel.isShow)
             && c.CanPaintCharacterDecoration();
     }
-    [OPSObfuscatorNotObfuscatedAttribute("Because of some type skipping settings.")]
+    [NotObfuscatedCause("Because of some type skipping settings.")]
     private bool Visible(Char c) {
         return !GameCanvas.lowGraphic && !ModFunc.GiamDungLuong && ActorVisible(c);
     }
-    [OPSObfuscatorNotObfuscatedAttribute("Because of some type skipping settings.")]
+    [NotObfuscatedCause("Because of some type skipping settings.")]
     public static int BodySlot(int skill, long age) {
         if (age < 0) return -1;
         // Skill 0 repeats the GiangTheStep cycle for 660 ms, which is three cycles.
@@ -193,7 +193,7 @@ public sealed class LoiLongVisuals {
         if (skill == 1) return age < 120 ? 13 : age < 450 ? 12 : age < 650 ? 14 : -1;
         if (skill == 2) return age < 500 ? 13 : age < 800 ? 14 : age < 1100 ? 0 : -1;
         if (skill == 3) return age < 350 ? 13 : -1;
-        if (skill == 6) {
+        if (skill == GiangThe) {
             if (age < GiangTheFirst) return 13;
             if (age < GiangTheFirst + GiangTheStep * (GiangTheHits - 1)) return (age - GiangTheFirst) % GiangTheStep < 90 ? 11 : 14;
             // After the final hit at 1130 ms, pose 14 is held until 1500 ms.
@@ -201,7 +201,7 @@ public sealed class LoiLongVisuals {
         }
         return -1;
     }
-    [OPSObfuscatorNotObfuscatedAttribute("Because of some type skipping settings.")]
+    [NotObfuscatedCause("Because of some type skipping settings.")]
     private int MotionSlot(Char c, long now) {
         if (!ActorVisible(c, true)) return -1;
         int awake_slot = now < awake ? BodySlot(3, now - awakeBegan) : -1;
@@ -216,12 +216,12 @@ public sealed class LoiLongVisuals {
         }
         return now < ends ? BodySlot(kind, now - began) : -1;
     }
-    [OPSObfuscatorNotObfuscatedAttribute("Because of some type skipping settings.")]
+    [NotObfuscatedCause("Because of some type skipping settings.")]
     public int BodyPose(Char c, int fallback) {
         int slot = MotionSlot(c, mSystem.currentTimeMillis());
         return slot < 0 ? fallback : nativeBodyPose[slot];
     }
-    [OPSObfuscatorNotObfuscatedAttribute("Because of some type skipping settings.")]
+    [NotObfuscatedCause("Because of some type skipping settings.")]
     public bool PaintBody(mGraphics g, Char c, int icon, int x, int y, int transform, int anchor) {
         if (MotionSlot(c, mSystem.currentTimeMillis()) < 0 || icon < 22002 || icon > 22018 || !SmallImage.IsImageReady(icon)) return false;
         long now = mSystem.currentTimeMillis();
@@ -240,15 +240,15 @@ public sealed class LoiLongVisuals {
         } else g.drawImageAlpha(img, dest, uv, 1f);
         return true;
     }
-    [OPSObfuscatorNotObfuscatedAttribute("Because of some type skipping settings.")]
+    [NotObfuscatedCause("Because of some type skipping settings.")]
     public bool ReplacesNative(Char c) { return Visible(c) && kind >= 0 && Ready(); }
-    [OPSObfuscatorNotObfuscatedAttribute("Because of some type skipping settings.")]
+    [NotObfuscatedCause("Because of some type skipping settings.")]
     private static Rect UV(int group, int frame, int dir) {
         return dir > 0 ? new Rect(frame * .25f, (3 - group) * .25f, .25f, .25f)
             : new Rect((frame + 1) * .25f, (3 - group) * .25f, -.25f, .25f);
     }
 
-    [OPSObfuscatorNotObfuscatedAttribute("Because of some type skipping settings.")]
+    [NotObfuscatedCause("Because of some type skipping settings.")]
     private static void Draw(mGraphics g, int group, float phase, float cx, float cy, float size, int direction, float alpha) {
         phase = Mathf.Repeat(phase, 4);
         int a = (int)phase;
@@ -256,7 +256,7 @@ public sealed class LoiLongVisuals {
             new Rect(cx - size / 2, cy - size / 2, size, size), UV(group, a, direction),
             UV(group, (a + 1) % 4, direction), phase - a, alpha, 0);
     }
-    [OPSObfuscatorNotObfuscatedAttribute("Because of some type skipping settings.")]
+    [NotObfuscatedCause("Because of some type skipping settings.")]
     private static void DrawR(mGraphics g, int group, float phase, float cx, float cy, float size, int direction, float alpha, float degrees) {
         phase = Mathf.Repeat(phase, 4); int a = (int)phase;
         g.drawImageBlendRotated(atlas,
@@ -264,17 +264,17 @@ public sealed class LoiLongVisuals {
             UV(group, (a + 1) % 4, direction), phase - a, alpha, degrees);
     }
 
-    [OPSObfuscatorNotObfuscatedAttribute("Because of some type skipping settings.")]
+    [NotObfuscatedCause("Because of some type skipping settings.")]
     private static void Shake(Char c, int power) {
         if (c != null && c == Char.myPetz() && GameScr.shock_scr < power) GameScr.shock_scr = power;
     }
-    [OPSObfuscatorNotObfuscatedAttribute("Because of some type skipping settings.")]
+    [NotObfuscatedCause("Because of some type skipping settings.")]
     private int shakenHits;
-    [OPSObfuscatorNotObfuscatedAttribute("Because of some type skipping settings.")]
+    [NotObfuscatedCause("Because of some type skipping settings.")]
     private void PaintGiangThe(mGraphics g, Char c, bool behind, long age, float alpha) {
         const int finalHit = GiangTheHits - 1; long finalAt = GiangTheFirst + GiangTheStep * finalHit;
         if (behind) {
-            float grow = age < GiangTheFirst ? age / 250f : age >= finalAt ? 1 : .6f;
+            float grow = age < GiangTheFirst ? age / (float)GiangTheFirst : age >= finalAt ? 1 : .6f;
             Draw(g, 3, age / 80f, c.cx, c.cy - 32, 96 + 50 * grow, dir, (.55f + .4f * grow) * alpha);
             if (age >= finalAt) {
                 long e = age - finalAt;
@@ -309,7 +309,7 @@ public sealed class LoiLongVisuals {
         }
     }
 
-    [OPSObfuscatorNotObfuscatedAttribute("Because of some type skipping settings.")]
+    [NotObfuscatedCause("Because of some type skipping settings.")]
     public void Paint(mGraphics g, Char c, bool behind) {
         if (!Visible(c)) return;
         long now = mSystem.currentTimeMillis();
@@ -321,7 +321,7 @@ public sealed class LoiLongVisuals {
             PaintReady(g, c, behind, now);
         } catch (Exception) { retry = now + 5000; }
     }
-    [OPSObfuscatorNotObfuscatedAttribute("Because of some type skipping settings.")]
+    [NotObfuscatedCause("Because of some type skipping settings.")]
     private void PaintReady(mGraphics g, Char c, bool behind, long now) {
         // The awake aura fades out over its last 400 ms, starting from 0.75.
         if (behind && now < awake)
@@ -330,13 +330,13 @@ public sealed class LoiLongVisuals {
         if (behind && now < dragonUntil && now - dragonBegan < DragonRoarMs) {
             // p runs from 0 to 1 across the 640 ms roar. The aura grows while its opacity falls as
             // 1 - p*p.
-            float p = (now - dragonBegan) / 640f;
+            float p = (now - dragonBegan) / (float)DragonRoarMs;
             Draw(g, 3, (now - dragonBegan) / 80f, c.cx, c.cy - 40, 90 + 120 * p, c.cdir == 1 ? 1 : -1, 1 - p * p);
             Draw(g, 2, Mathf.Min(3, (now - dragonBegan) / 120f), c.cx, c.cy - 26, 140 + 60 * p, 1, (1 - p) * .9f);
         }
         if (behind && now < dragonFadeUntil) {
             // The fade aura shrinks from DragonSize as p goes from 0 to 1 over 380 ms.
-            float p = 1 - (dragonFadeUntil - now) / 380f;
+            float p = 1 - (dragonFadeUntil - now) / (float)DragonFadeMs;
             Draw(g, 3, p * 4, c.cx, c.cy - 34, DragonSize - 60 * p, c.cdir == 1 ? 1 : -1, (1 - p) * .8f);
         }
         if (kind < 0 || now < began || now >= ends) return;
@@ -367,24 +367,24 @@ public sealed class LoiLongVisuals {
         }
     }
 
-    [OPSObfuscatorNotObfuscatedAttribute("Because of some type skipping settings.")]
+    [NotObfuscatedCause("Because of some type skipping settings.")]
     public const float DragonSize = 150;
-    [OPSObfuscatorNotObfuscatedAttribute("Because of some type skipping settings.")]
+    [NotObfuscatedCause("Because of some type skipping settings.")]
     public const int DragonCols = 8, DragonRows = 4;
-    [OPSObfuscatorNotObfuscatedAttribute("Because of some type skipping settings.")]
+    [NotObfuscatedCause("Because of some type skipping settings.")]
     public const long DragonRoarMs = 640, DragonFadeMs = 380, DragonAttackMs = 560;
 
-    [OPSObfuscatorNotObfuscatedAttribute("Because of some type skipping settings.")]
+    [NotObfuscatedCause("Because of some type skipping settings.")]
     private long dragonUntil, dragonBegan, dragonFadeUntil, dragonAttackAt, dragonLastPaint;
-[OPSObfuscatorNotObfuscatedAttribute("Because of some type skipping settings.")]
+[NotObfuscatedCause("Because of some type skipping settings.")]
     private float dragonFace = 1, dragonX, dragonY, dragonTilt;
-    [OPSObfuscatorNotObfuscatedAttribute("Because of some type skipping settings.")]
+    [NotObfuscatedCause("Because of some type skipping settings.")]
     private static Image dragonAtlas;
-    [OPSObfuscatorNotObfuscatedAttribute("Because of some type skipping settings.")]
+    [NotObfuscatedCause("Because of some type skipping settings.")]
     private static ResourceRequest dragonPending;
-    [OPSObfuscatorNotObfuscatedAttribute("Because of some type skipping settings.")]
+    [NotObfuscatedCause("Because of some type skipping settings.")]
     private static long dragonRetry;
-    [OPSObfuscatorNotObfuscatedAttribute("Because of some type skipping settings.")]
+    [NotObfuscatedCause("Because of some type skipping settings.")]
     public static void PrepareDragon() {
         if (mSystem.currentTimeMillis() < dragonRetry) return;
         try {
@@ -400,21 +400,21 @@ public sealed class LoiLongVisuals {
             dragonPending = Resources.LoadAsync<Texture2D>("LoiLong/dragon");
         } catch (Exception) { dragonPending = null; dragonRetry = mSystem.currentTimeMillis() + 5000; }
     }
-    [OPSObfuscatorNotObfuscatedAttribute("Because of some type skipping settings.")]
+    [NotObfuscatedCause("Because of some type skipping settings.")]
     private static Rect DragonUV(int cell, bool flip) {
         int col = cell % DragonCols, row = cell / DragonCols; float w = 1f / DragonCols, h = 1f / DragonRows;
         float x = col * w, y = (DragonRows - 1 - row) * h;
         return flip ? new Rect(x + w, y, -w, h) : new Rect(x, y, w, h);
     }
 
-    [OPSObfuscatorNotObfuscatedAttribute("Because of some type skipping settings.")]
+    [NotObfuscatedCause("Because of some type skipping settings.")]
     public bool IsDragonAt(long now) { return now < dragonUntil; }
-    [OPSObfuscatorNotObfuscatedAttribute("Because of some type skipping settings.")]
+    [NotObfuscatedCause("Because of some type skipping settings.")]
     public void EndDragon(long now) {
         if (now < dragonUntil) dragonFadeUntil = now + DragonFadeMs;
         dragonUntil = 0;
     }
-    [OPSObfuscatorNotObfuscatedAttribute("Because of some type skipping settings.")]
+    [NotObfuscatedCause("Because of some type skipping settings.")]
     public bool PaintDragon(mGraphics g, Char c, int cx, int cy, int cdir) {
         long now = mSystem.currentTimeMillis();
         bool active = now < dragonUntil, fading = !active && now < dragonFadeUntil;
@@ -457,12 +457,12 @@ public sealed class LoiLongVisuals {
                 alpha = .35f + .65f * Mathf.SmoothStep(0, 1, Mathf.Min(1, p * 1.6f)); fade = Mathf.Min(1, p * 3);
                 int frame = (int)(age / 80) % 8; current = 24 + frame; next = 24 + (frame + 1) % 8;
             } else if (now - dragonAttackAt < DragonAttackMs) {
-                // Example: age2 = 300 gives seg = 2400/560 = 4, which shows cell 20, with local
+                // Example: attackAge 300 gives seg = 2400/560 = 4, which shows cell 20, with local
                 // 0.29, so blend is 0. Each frame blends only in the last 35% of its segment, and
                 // the final frame 23 is held.
-                long age2 = now - dragonAttackAt; int seg = (int)(age2 * 8 / DragonAttackMs);
+                long attackAge = now - dragonAttackAt; int seg = (int)(attackAge * 8 / DragonAttackMs);
                 current = 16 + Mathf.Min(7, seg); next = 16 + Mathf.Min(7, seg + 1);
-                float local = age2 * 8f / DragonAttackMs - seg;
+                float local = attackAge * 8f / DragonAttackMs - seg;
                 blend = Mathf.SmoothStep(0, 1, Mathf.Clamp01((local - .65f) / .35f));
             } else {
                 // The idle loop runs cells 0..15 at 75 ms each and blends in the last 35% of each
@@ -474,8 +474,8 @@ public sealed class LoiLongVisuals {
             float drawSize = DragonSize * alpha, width = drawSize * horizontal, height = drawSize;
             // Sits 6 px behind the facing direction, scaled by the width factor, and 42 px up,
             // plus the hover bob.
-            float cx2 = dragonX - (flip ? -1 : 1) * 6 * horizontal, cy2 = dragonY - 42 + hover;
-            Rect target = new Rect(cx2 - width / 2, cy2 - height / 2, width, height);
+            float drawX = dragonX - (flip ? -1 : 1) * 6 * horizontal, drawY = dragonY - 42 + hover;
+            Rect target = new Rect(drawX - width / 2, drawY - height / 2, width, height);
             float rotation = (flip ? -1 : 1) * dragonTilt;
             g.drawImageBlendRotated(dragonAtlas, target, DragonUV(current, flip), DragonUV(next, flip),
                 blend, fade, rotation);

@@ -67,8 +67,8 @@ public static class PorataSixPaths
         int bodyShiftX = large ? 40 : 32;
         int bodyShiftY = large ? 84 : 68;
         // With direction 1 the body is shifted left and drawn with transform 0 and anchor 0; any
-        // other direction shifts it right and uses transform 2 and anchor 24.
-        SmallImage.drawSmallImage(g, ready, direction == 1 ? x - bodyShiftX : x + bodyShiftX, y - bodyShiftY, direction == 1 ? 0 : 2, direction == 1 ? 0 : 24);
+        // other direction shifts it right and uses transform 2 and the top-right anchor.
+        SmallImage.drawSmallImage(g, ready, direction == 1 ? x - bodyShiftX : x + bodyShiftX, y - bodyShiftY, direction == 1 ? 0 : 2, direction == 1 ? 0 : mGraphics.TOP | mGraphics.RIGHT);
         character.ch = large ? ((skin == 0) ? 64 : ((skin == 1) ? 59 : 57)) : 52;
         character.cH_new = y - character.ch;
         return true;

@@ -187,9 +187,9 @@ public static class ServerPortal
         sbyte ri = msg.reader().readByte();
         string tk = msg.reader().readUTF();
         short castMs = msg.reader().readShort();
-        sbyte wr = 0;
-        // When the message ends before this byte, wr stays 0, the same route a return uses.
-        try { wr = msg.reader().readByte(); } catch (System.Exception) { } // optional trailing byte
+        sbyte newRoute = 0;
+        // When the message ends before this byte, newRoute stays 0, the same route a return uses.
+        try { newRoute = msg.reader().readByte(); } catch (System.Exception) { } // optional trailing byte
 
         // A message with no host or a non-positive port is ignored completely, even during a
         // transfer.
@@ -197,7 +197,7 @@ public static class ServerPortal
         if (active)
         {
             // A transfer is already in progress: treat this as a redirect.
-            redirect(d, n, h, p, l, ti, wr);
+            redirect(d, n, h, p, l, ti, newRoute);
             return;
         }
 
@@ -210,7 +210,7 @@ public static class ServerPortal
         // The local castMs shadows the field, hence the qualified name; for example 12000 becomes
         // 8000 and -5 becomes 0.
         ServerPortal.castMs = System.Math.Max(0, System.Math.Min((int)castMs, 8000));
-        route = wr;
+        route = newRoute;
         retRoute = 0;
         // With no usable return endpoint, the return falls back to the endpoint the client is
         // connected to right now.
@@ -247,7 +247,7 @@ public static class ServerPortal
 
     [OPS.Obfuscator.Attribute.NotObfuscatedCause("Because the method might be a method called through reflection.")]
     [OPS.Obfuscator.Attribute.NotObfuscatedCause("Because of some type skipping settings.")]
-    static void redirect(sbyte d, string n, string h, int p, sbyte l, sbyte ti, sbyte wr)
+    static void redirect(sbyte d, string n, string h, int p, sbyte l, sbyte ti, sbyte newRoute)
     {
         // A redirect is accepted only once, and only in phases 2 to 4. In phases 0 and 1 the
         // original connect has not started yet, so the message is dropped.
@@ -257,7 +257,7 @@ public static class ServerPortal
             return;
         }
         // A redirect to the endpoint and route already targeted is ignored.
-        if (h == host && p == port && wr == route)
+        if (h == host && p == port && newRoute == route)
         {
             Res.outz("[PORTAL] bo qua sub 21 trung dich hien tai");
             return;
@@ -267,7 +267,7 @@ public static class ServerPortal
         redirected = true;
         triedReturn = true;
         lastReason = "redirect";
-        dir = d; name = n ?? string.Empty; host = h; port = p; lang = l; idx = ti; route = wr;
+        dir = d; name = n ?? string.Empty; host = h; port = p; lang = l; idx = ti; route = newRoute;
         ticket = string.Empty; pendingDialog = null; loginSent = false;
         startedAt = now();
         // Phase 1 makes the next update tear down the current session and connect to the new host.
@@ -847,10 +847,9 @@ public static class ServerPortal
         sparkFrames = null;
         circleFrames = null;
         // Reload on the next visit.
-        bool reset = false;
-        bgPortTried = reset;
-        bgLandTried = reset;
-        imagesTried = reset;
+        bgPortTried = false;
+        bgLandTried = false;
+        imagesTried = false;
     }
 
     /// <summary>
@@ -959,22 +958,22 @@ public static class ServerPortal
                 // px are skipped. For example, h=480 with 64x256 frames gives 120 px tiles, so
                 // w=800 needs 8 tiles starting at x=-80.
                 float side = h; // spark strip spans the full screen height
-                float ratio = side * sparkFrames[0].w / Mathf.Max(1f, sparkFrames[0].h);
-                if (ratio >= 8f)
+                float tileWidth = side * sparkFrames[0].w / Mathf.Max(1f, sparkFrames[0].h);
+                if (tileWidth >= 8f)
                 {
-                    int count = (int)Mathf.Ceil(w / ratio) + 1;
-                    float x = w / 2f - ratio * count / 2f;
+                    int count = (int)Mathf.Ceil(w / tileWidth) + 1;
+                    float x = w / 2f - tileWidth * count / 2f;
                     for (int i = 0; i < count; i++)
-                        drawFrames(g, sparkFrames, 120, new Rect(x + i * ratio, 0, ratio, side), alpha * 0.85f);
+                        drawFrames(g, sparkFrames, 120, new Rect(x + i * tileWidth, 0, tileWidth, side), alpha * 0.85f);
                 }
             }
 
             int cy = h / 2;
             // The circle is 55% of the shorter screen side, centred on the screen.
-            float barra = Mathf.Min(w, h) * 0.55f;
-            bool barII = full && circleFrames != null;
-            if (barII) drawFrames(g, circleFrames, 110,
-                new Rect(w / 2f - barra / 2f, cy - barra / 2f, barra, barra), alpha * 0.95f);
+            float circleSize = Mathf.Min(w, h) * 0.55f;
+            bool hasCircle = full && circleFrames != null;
+            if (hasCircle) drawFrames(g, circleFrames, 110,
+                new Rect(w / 2f - circleSize / 2f, cy - circleSize / 2f, circleSize, circleSize), alpha * 0.95f);
 
             Image title = dir == 2 ? imgTitleDown : imgTitleUp;
 
@@ -985,7 +984,7 @@ public static class ServerPortal
                 // With the circle, the title sits above it and overlaps it by a quarter of its
                 // height; otherwise it sits just above the centre, never closer than 4 px to the
                 // top.
-                float titleY = barII ? cy - barra / 2f - targetHeight * 0.75f : cy - targetHeight - 6f;
+                float titleY = hasCircle ? cy - circleSize / 2f - targetHeight * 0.75f : cy - targetHeight - 6f;
                 titleY = Mathf.Max(4f, titleY);
                 g.drawImageAlpha(title, new Rect(w / 2f - targetWidth / 2f, titleY, targetWidth, targetHeight),
                     new Rect(0f, 0f, 1f, 1f), alpha);
@@ -993,16 +992,16 @@ public static class ServerPortal
 
             // Text is drawn only at full opacity, so it does not show during the fades.
             if (!steady) return;
-            int textY = barII ? (int)(cy + barra / 2f) + 6 : cy + 34;
+            int textY = hasCircle ? (int)(cy + circleSize / 2f) + 6 : cy + 34;
             if (title == null)
             {
                 // Text title used when the title image is missing.
-                int titleY = barII ? System.Math.Max(4, (int)(cy - barra / 2f) - 18) : cy + 20;
-                mFont.tahoma_7b_yellow.drawString(g, dir == 2 ? "HẠ PHÀM" : "THĂNG THIÊN", w / 2, titleY, 2);
+                int titleY = hasCircle ? System.Math.Max(4, (int)(cy - circleSize / 2f) - 18) : cy + 20;
+                mFont.tahoma_7b_yellow.drawString(g, dir == 2 ? "HẠ PHÀM" : "THĂNG THIÊN", w / 2, titleY, mFont.CENTER);
             }
             // Keeps the status line at least 16 px above the bottom edge.
             textY = System.Math.Min(textY, h - 16);
-            mFont.tahoma_7_white.drawString(g, statusText(), w / 2, textY, 2);
+            mFont.tahoma_7_white.drawString(g, statusText(), w / 2, textY, mFont.CENTER);
         }
         catch (System.Exception) { }
     }
